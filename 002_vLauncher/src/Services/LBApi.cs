@@ -1,0 +1,72 @@
+using Serilog;
+using System.Net.Http;
+using System.Net.Http.Json;
+using vCloudPublics.DTOs;
+using vLauncher.Services.Interfaces;
+
+namespace vLauncher.Services;
+
+/// <summary>
+/// Older backend client that returns null on failure instead of a result type.
+/// </summary>
+internal class LBApi : ApiBase, ILBApi
+{
+    private readonly IUserTokenStore _userTokenStore;
+
+    // Url for client request
+
+    private string baseUrl = "https://backend.example/launcher/api/";
+
+    public LBApi(IHttpClientProvider httpClientProvider, IUserTokenStore userTokenStore) : base(httpClientProvider)
+    {
+        _userTokenStore = userTokenStore;
+    }
+
+    public async Task<UserConfigDTO?> GetUserConfig()
+    {
+        var requestUrl = baseUrl + "GetUserConfig";
+        // Get runs before the try, so failures raised while sending are not caught here.
+        HttpResponseMessage? response = Get(requestUrl, _userTokenStore.AccessToken);
+
+        try
+        {
+            response.EnsureSuccessStatusCode();
+
+            var result = await response.Content.ReadFromJsonAsync<UserConfigDTO>();
+            return result;
+        }
+        catch(Exception exc)
+        {
+            Serilog.Log.Logger.Error(exc, "Error on rest request: " + exc.Message);
+            return null;
+        }
+    }
+
+    public async Task<string?> GetScreenshotShareForApplication(string appId)
+    {
+
+        var requestUrl = baseUrl + "ScreenshotShare?appId=" + appId;
+        HttpResponseMessage? response = Get(requestUrl, _userTokenStore.AccessToken);
+
+        try
+        {
+            response.EnsureSuccessStatusCode();
+
+            // The share is returned as the raw response body, unparsed.
+            var result = await response.Content.ReadAsStringAsync();
+            return result;
+        }
+        catch(Exception exc)
+        {
+            Serilog.Log.Logger.Error(exc, "Error on trying to get screenshot share request: " + exc.Message);
+            return null;
+        }
+    }
+
+    public HttpResponseMessage Ping()
+    {
+        var url = baseUrl + "Ping";
+        // Sent without an access token, so reachability can be checked before login.
+        return Get(url);
+    }
+}

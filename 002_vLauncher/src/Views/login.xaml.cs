@@ -1,0 +1,44 @@
+using BlurryControls.Controls;
+using System.Windows;
+using System.Windows.Controls;
+using vLauncher.Views.ModalBoxes;
+
+namespace vLauncher.Views
+{
+	public partial class LogIn : UserControl
+	{
+		public LogIn()
+		{
+			InitializeComponent();
+			// The same class handlers as Library are registered here, so each ModalBox open adds a
+			// blur layer in every constructed screen.
+			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxOpenedEvent,
+				new RoutedEventHandler(LoadedModalBox));
+			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxClosedEvent,
+				new RoutedEventHandler(UnloadedModalBox));
+		}
+
+		private void LoadedModalBox(object sender, RoutedEventArgs e)
+		{
+			Dispatcher.Invoke(() =>
+			{
+				BlurLayerGrid.Children.Add(new BlurryUserControl
+				{
+					BlurRadius = 16,
+					Magnification = 0.0,
+					BlurContainer = LowerLayoutGrid
+				});
+			});
+		}
+
+		private void UnloadedModalBox(object sender, RoutedEventArgs e)
+		{
+			// Layers are removed oldest first, one per close, and the count check keeps a close
+			// without a matching open from throwing.
+			if (BlurLayerGrid.Children.Count > 0)
+			{
+				Dispatcher.Invoke(() => { BlurLayerGrid.Children.RemoveAt(0); });
+			}
+		}
+	}
+}
