@@ -13,14 +13,13 @@ using System.Windows;
 using Microsoft.Extensions.Options;
 using Serilog;
 using vLauncher.Models.Database;
-using vLauncher.Models.Launcher;
 using vLauncher.Options;
 using vLauncher.Services.Interfaces;
 using vLauncher.Services.Repositories.Interfaces;
 using vLauncher.Services.Repositories;
 using vLauncher.Services;
 using vLauncher.ViewModels;
-using vLauncher.Views.Pages;
+using vLauncher.Views;
 
 namespace vLauncher
 {
@@ -66,6 +65,9 @@ namespace vLauncher
             _host = Host.CreateDefaultBuilder()
                 .ConfigureServices((context, services) =>
                 {
+                    // The environment variable TELNORIA_BASE_URL may point sign-in and backend at
+                    // another server, such as the local stand-in.
+                    var baseUrl = context.Configuration["TELNORIA_BASE_URL"] ?? BASE_URL;
                 
                     // AutoMapper
                     services.AddAutoMapper(AppDomain.CurrentDomain.GetAssemblies());
@@ -96,21 +98,19 @@ namespace vLauncher
                     // app lifetime.
                     services.AddSingleton<MainWindowViewModel>();
                     // Login page
-                    services.AddTransient<LoginPage>();
+                    services.AddTransient<LogIn>();
                     // Transient pages and view models are created anew on every resolve, so they
                     // hold no state between navigations.
                     services.AddTransient<LoginPageViewModel>();
                     services.AddSingleton<IOpenIdConnectClient, OpenIdConnectClient>();
                     // Sign-in discovery and the backend API below share the same base address.
-                    services.Configure<OpenIdConnectClientOptions>(options => options.DiscoveryUrl = BASE_URL);
+                    services.Configure<OpenIdConnectClientOptions>(options => options.DiscoveryUrl = baseUrl);
                     
                     // Library page
                     services.AddScoped<ILauncherBackendApi, LauncherBackendApi>();
-                    services.Configure<LauncherBackendApiOptions>(options => options.BaseUrl = BASE_URL);
-                    services.AddTransient<LibraryPage>();
-                    services.AddTransient<LibraryPageViewModel>();
+                    services.Configure<LauncherBackendApiOptions>(options => options.BaseUrl = baseUrl);
+                    services.AddTransient<Library>();
                     services.AddTransient<LibraryViewModel>();
-                    services.AddTransient<LoginViewModel>();
                     services.AddTransient<AppGridViewModel>();
                     
                     // Services

@@ -10,6 +10,7 @@ namespace vCloudPublics.DTOs
         public string Subtitel { get; set; }
         public string RepoName { get; set; }
         public string PreviewImageId { get; set; }
+        public ImageDTO PreviewImage { get; set; }
         public bool Locked { get; set; }
         public FeatureLevel FeatureLevel { get; set; }
     }

@@ -16,6 +16,10 @@ namespace vCloudPublics.DTOs
 
         public string BackgroundImageId { get; set; }
 
+        public ImageDTO ProfileImage { get; set; }
+
+        public ImageDTO BackgroundImage { get; set; }
+
         public string NextcloudUsername { get; set; } // username for nextcloud
 
         public string NextcloudPassword { get; set; } // password for nextcloud

@@ -197,7 +197,7 @@ public class AppModel
     {
         if (_appInfo.Locked)
         {
-            ModalBoxDialogs.ShowMessageModalBox("Die Anwendung kann nicht gestartet werden, da sie nicht freigegeben ist.", "Info");
+            ModalBoxDialogs.ShowMessageModalBox("Die Anwendung kann nicht gestartet werden, da sie nicht freigegeben ist.", "Info", ModalBoxButtons.Yes, ModalBoxType.Info);
             // Exit is raised even though nothing started, so listeners waiting on the run are
             // released.
             ApplicationExit?.Invoke(this, EventArgs.Empty);

@@ -14,7 +14,7 @@ using vLauncher.Services;
 using System.ComponentModel;
 using vLauncher.Helpers;
 using vLauncher.Views.ModalBoxes;
-using vLauncherBackendApi.DTOs;
+using vCloudPublics.DTOs;
 using CSharpFunctionalExtensions;
 
 namespace vLauncher.Models

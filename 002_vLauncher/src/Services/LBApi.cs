@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using Serilog;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -17,9 +18,11 @@ internal class LBApi : ApiBase, ILBApi
 
     private string baseUrl = "https://backend.example/launcher/api/";
 
-    public LBApi(IHttpClientProvider httpClientProvider, IUserTokenStore userTokenStore) : base(httpClientProvider)
+    public LBApi(IHttpClientProvider httpClientProvider, IUserTokenStore userTokenStore, IConfiguration configuration) : base(httpClientProvider)
     {
         _userTokenStore = userTokenStore;
+        // The same setting that points sign-in and backend elsewhere moves these endpoints along.
+        if (configuration["TELNORIA_BASE_URL"] is { } url) baseUrl = url.TrimEnd('/') + "/launcher/api/";
     }
 
     public async Task<UserConfigDTO?> GetUserConfig()

@@ -5,14 +5,14 @@ using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using vLauncher.Models;
 using vLauncher.Options;
 using vLauncher.Services.Interfaces;
 using vLauncher.Services.Repositories.Interfaces;
-using vLauncher.ViewModels.AutoMapperProfiles;
-using vLauncherBackendApi.DTOs;
+using vCloudPublics.DTOs;
 
 namespace vLauncher.Services;
 
@@ -46,8 +46,8 @@ internal class LauncherBackendApi : ILauncherBackendApi
     public Task<Result<List<ApplicationDTO>, Error<BackendErrorKind>>> GetAllApplicaitonsForGroup(string groupId)
         => Get<List<ApplicationDTO>>("api/v1/applications/GetAllApplicaitonsForGroup?groupId=" + groupId);
 
-    public Task<Result<List<GroupDTO>, Error<BackendErrorKind>>> GetAllGroupsForUser()
-        => Get<List<GroupDTO>>("api/v1/groups");
+    public Task<Result<List<GroupConfigDTO>, Error<BackendErrorKind>>> GetAllGroupsForUser()
+        => Get<List<GroupConfigDTO>>("api/v1/groups");
 
     public Task<Result<ApplicationDTO, Error<BackendErrorKind>>> GetApplication(string applicationId)
         => Get<ApplicationDTO>("api/v1/applications?applicationId=" + applicationId);
@@ -55,8 +55,8 @@ internal class LauncherBackendApi : ILauncherBackendApi
     public Task<Result<StringResponse, Error<BackendErrorKind>>> GetScreenshotShareForApplication(string applicationId)
         => Get<StringResponse>("api/v1/applications/GetScreenshotShare?applicationId=" + applicationId);
 
-    public Task<Result<UserProfileDTO, Error<BackendErrorKind>>> GetUserProfile()
-        => Get<UserProfileDTO>("api/v1/userprofile");
+    public Task<Result<ReadUserProfileDTO, Error<BackendErrorKind>>> GetUserProfile()
+        => Get<ReadUserProfileDTO>("api/v1/userprofile");
 
     /// <summary>
     /// Retries at most once: a 401 triggers one token refresh and a second send, and the result of

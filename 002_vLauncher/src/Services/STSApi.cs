@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using System.Net.Http;
 using vLauncher.Services.Interfaces;
 
@@ -6,8 +7,9 @@ namespace vLauncher.Services;
 internal class STSApi : ApiBase, ISTSApi
 {
     private string baseUrl = "https://launcher.example/sts/api/";
-    public STSApi(IHttpClientProvider httpClientProvider) : base(httpClientProvider)
+    public STSApi(IHttpClientProvider httpClientProvider, IConfiguration configuration) : base(httpClientProvider)
     {
+        if (configuration["TELNORIA_BASE_URL"] is { } url) baseUrl = url.TrimEnd('/') + "/sts/api/";
     }
 
     /// <summary>

@@ -48,6 +48,11 @@ internal class Settings : ISettings
 
     #region Settings
 
+    public string? ProxyUrl { get; set; }
+    public string? ProxyPort { get; set; }
+    public string? ProxyUsername { get; set; }
+    public string? ProxyPassword { get; set; }
+
     private bool useProxy;
     
     /// <summary>
@@ -68,9 +73,9 @@ internal class Settings : ISettings
             {
                 try
                 {
-                    // Uses the proxy fields as they are when this runs, so when loading from JSON
-                    // the result depends on whether they were set first; a missing or non-numeric
-                    // port throws and leaves the old proxy in place.
+                    // Uses the proxy fields as they are when this runs, so they are declared, saved
+                    // and loaded before this flag; a missing or non-numeric port throws and leaves
+                    // the old proxy in place.
                     HttpClient.DefaultProxy = new WebProxy(ProxyUrl!, int.Parse(ProxyPort!))
                     {
                         Credentials = new NetworkCredential(ProxyUsername!, ProxyPassword!)
@@ -88,11 +93,5 @@ internal class Settings : ISettings
             }
         }
     }
-
-    public string? ProxyUrl { get; set; }
-    public string? ProxyPort { get; set; }
-    public string? ProxyUsername { get; set; }
-    public string? ProxyPassword { get; set; }
-
     #endregion
 }

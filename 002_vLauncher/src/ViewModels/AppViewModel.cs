@@ -12,7 +12,6 @@ using vLauncher.Helpers;
 using vLauncher.Models;
 using vLauncher.Resources;
 using vLauncher.Services.Interfaces;
-using vLauncher.Services.Updates;
 using vLauncher.Views;
 using vLauncher.Views.ModalBoxes;
 

@@ -1,6 +1,7 @@
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CSharpFunctionalExtensions;
 using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
@@ -78,6 +79,7 @@ namespace vLauncher.ViewModels
             _appModel.UpdateProgressed += OnUpdateProgress;
             _appModel.UpdateErrorOccured += OnUpdateErrorOccured;
             _appModel.StateChanged += OnStateChanged;
+            _onlineModeManager.OnOnlineModeChangd += OnOnlineStateChanged;
 
             AppName = _appModel.FriendlyName;
             InfoText = _appModel.Subtitle;
@@ -106,6 +108,12 @@ namespace vLauncher.ViewModels
         {
             _appModel.CheckForUpdates();
         }
+
+        /// <summary>
+        /// Checks the application for updates off the UI thread; the card follows the model's
+        /// StateChanged event.
+        /// </summary>
+        public Task SyncApp() => Task.Run(_appModel.CheckForUpdates);
 
         [RelayCommand(CanExecute = nameof(CanOpenCloudScreenshotLink))]
         private async Task OpenCloudScreenshotLink()
@@ -251,7 +259,7 @@ namespace vLauncher.ViewModels
             {
                 // An update needs a mode that allows app updates, and it is blocked while another
                 // install, delete, update or run is in progress.
-                if (_onlineModeManager.OnlineMode == OnlineMode.Both || _onlineModeManager.OnlineMode == OnlineMode.OnlyAppUpdates)
+                if (_onlineModeManager.OnlineMode == OnlineMode.Online || _onlineModeManager.OnlineMode == OnlineMode.OnlyAppUpdates)
                 {
                     return !IsBusy;
                 }
@@ -397,7 +405,7 @@ namespace vLauncher.ViewModels
                 {
                     // The second argument allows online updates only when the online mode permits
                     // app updates, the same check used in CanUpdateApplication.
-                    _appModel.Install(path, _onlineModeManager.OnlineMode == OnlineMode.Both || _onlineModeManager.OnlineMode == OnlineMode.OnlyAppUpdates);
+                    _appModel.Install(path, _onlineModeManager.OnlineMode == OnlineMode.Online || _onlineModeManager.OnlineMode == OnlineMode.OnlyAppUpdates);
                 }
                 catch (Exception ex)
                 {

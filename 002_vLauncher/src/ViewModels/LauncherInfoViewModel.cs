@@ -1,8 +1,11 @@
 using System.ComponentModel;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using vLauncher.Commands;
+using vLauncher.Helpers;
 using vLauncher.Services;
+using vLauncher.Views.ModalBoxes;
 
 namespace vLauncher.ViewModels;
 
@@ -143,6 +146,7 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
 
     private void About()
     {
-
+        var name = Assembly.GetEntryAssembly()?.GetName();
+        ModalBoxDialogs.ShowMessageModalBox($"{name?.Name} {name?.Version}", "Über", ModalBoxButtons.Yes, ModalBoxType.Info, "Ok", "");
     }
 }

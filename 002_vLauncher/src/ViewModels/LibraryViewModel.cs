@@ -2,7 +2,6 @@ using vLauncher.Commands;
 using vLauncher.Models.Database;
 using vLauncher.Services.Repositories.Interfaces;
 using vLauncher.Services.Interfaces;
-using WpfExtras.MVVM;
 using System.Windows.Input;
 
 namespace vLauncher.ViewModels

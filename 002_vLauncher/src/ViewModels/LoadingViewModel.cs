@@ -1,4 +1,3 @@
-using WpfExtras.MVVM;
 
 namespace vLauncher.ViewModels 
 {

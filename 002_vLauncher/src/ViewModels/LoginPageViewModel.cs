@@ -3,8 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CSharpFunctionalExtensions;
 using Microsoft.EntityFrameworkCore;
-using vLauncher.Common.Security;
-using vLauncher.Config;
 using vLauncher.Extensions;
 using vLauncher.Helpers;
 using vLauncher.Models;
@@ -16,8 +14,7 @@ using vLauncher.Services;
 using vLauncher.Services.Repositories;
 using vLauncher.Views;
 using vLauncher.Views.ModalBoxes;
-using vLauncher.Views.Pages;
-using vLauncherBackendApi.DTOs;
+using vCloudPublics.DTOs;
 using Microsoft.Extensions.Hosting;
 
 
@@ -77,7 +74,7 @@ public partial class LoginPageViewModel : ObservableObject
         }
         else
         {
-            MainWindow.Instance.Navigate<LibraryPage>();
+            MainWindow.Instance.Navigate<Library>();
         }
     }
 
@@ -121,7 +118,7 @@ public partial class LoginPageViewModel : ObservableObject
     	}
 	}
 
-    private async Task HandleUserLogin(OpenIdToken tokens, UserProfileDTO userProfileDto)
+    private async Task HandleUserLogin(OpenIdToken tokens, ReadUserProfileDTO userProfileDto)
     {
         // The first save writes a newly created profile. It happens before SetActiveUser, whose
         // change is written by the second save.
@@ -129,7 +126,7 @@ public partial class LoginPageViewModel : ObservableObject
         await _unitOfWork.SaveChangesAsync();
         _unitOfWork.UserProfileManager.SetActiveUser(userProfile);
         await _unitOfWork.SaveChangesAsync();
-        MainWindow.Instance.Navigate<LibraryPage>();
+        MainWindow.Instance.Navigate<Library>();
     }
 
     private async Task HandleUnexpectedError(Exception ex)
@@ -138,7 +135,7 @@ public partial class LoginPageViewModel : ObservableObject
         App.Current.Shutdown();
     }
 
-    private async Task<UserProfile> EnsureUserProfileExists(UserProfileDTO userProfileDTO)
+    private async Task<UserProfile> EnsureUserProfileExists(ReadUserProfileDTO userProfileDTO)
     {
         var userProfile = await _unitOfWork.UserProfileManager.FindByIdAsync(userProfileDTO.Id);
 

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using vLauncher.ViewModels;
 using vLauncher.Views.ModalBoxes;
 
 namespace vLauncher.Views
@@ -64,6 +65,18 @@ namespace vLauncher.Views
 				var lineArgs = new RoutedEventArgs(LibraryLoadedEvent);
 				RaiseEvent(lineArgs);
 			};
+		}
+
+		public Library(LibraryViewModel viewModel) : this()
+		{
+			DataContext = viewModel;
+			// Bound here: XAML cannot set a property of this class on its own root element.
+			SetBinding(BackgroundPathProperty, nameof(LibraryViewModel.BackgroundImagePath));
+			// The event may come from a worker thread, so the spinner is hidden via the dispatcher.
+			viewModel.LibraryViewModelReady += (sender, args) =>
+				Dispatcher.Invoke(() => LoadingElement.Visibility = Visibility.Collapsed);
+			// Loading starts only now that the ready event has a listener.
+			_ = viewModel.AppGrid.LoadApplicationsAsync();
 		}
 
 		private void LoadedModalBox(object sender, RoutedEventArgs e) {

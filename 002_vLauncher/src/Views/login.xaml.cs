@@ -1,13 +1,16 @@
 using BlurryControls.Controls;
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
+using vLauncher.Services.Interfaces;
+using vLauncher.ViewModels;
 using vLauncher.Views.ModalBoxes;
 
 namespace vLauncher.Views
 {
 	public partial class LogIn : UserControl
 	{
-		public LogIn()
+		public LogIn(LoginPageViewModel viewModel, ISettings settings)
 		{
 			InitializeComponent();
 			// The same class handlers as Library are registered here, so each ModalBox open adds a
@@ -16,6 +19,17 @@ namespace vLauncher.Views
 				new RoutedEventHandler(LoadedModalBox));
 			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxClosedEvent,
 				new RoutedEventHandler(UnloadedModalBox));
+
+			DataContext = viewModel;
+			// Sign-in starts once the screen is shown, so its dialogs have a window to sit over.
+			Loaded += (sender, args) => viewModel.InitializeCommand.Execute(null);
+			// The sign-in happens in the system browser; the view model publishes the address.
+			viewModel.PropertyChanged += (sender, args) =>
+			{
+				if (args.PropertyName == nameof(LoginPageViewModel.AuthorizationUrl) && viewModel.AuthorizationUrl is { } uri)
+					Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+			};
+			SettingsButton.Click += (sender, args) => ModalBoxDialogs.ShowSettingsModalBox(settings);
 		}
 
 		private void LoadedModalBox(object sender, RoutedEventArgs e)

@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using vLauncherBackendApi.DTOs;
+using vCloudPublics.DTOs;
 
 namespace vLauncher.Models.Database
 {

@@ -109,12 +109,13 @@ public static class ModalBoxDialogs
 		// only then is the window closed.
 		modalBoxViewModel.ConfirmationCommand = new Command(() =>
 		{
-			// An indeterminate (null) checkbox state is treated as not using a proxy.
-			settings.UseProxy = settingsModalBox.UserProxy.IsChecked.GetValueOrDefault();
 			settings.ProxyPort = settingsModalBox.ProxyPort.Text;
 			settings.ProxyUrl = settingsModalBox.ProxyAdress.Text;
 			settings.ProxyUsername = settingsModalBox.ProxyUserName.Text;
 			settings.ProxyPassword = settingsModalBox.ProxyPassword.Text;
+			// Set last: turning the proxy on applies the fields above.
+			// An indeterminate (null) checkbox state is treated as not using a proxy.
+			settings.UseProxy = settingsModalBox.UserProxy.IsChecked.GetValueOrDefault();
 			settings.SaveToFile();
 			modalBoxHost.Close();
 		});

@@ -1,0 +1,7 @@
+namespace vCloudPublics.DTOs
+{
+    public class StringResponse
+    {
+        public string String { get; set; }
+    }
+}

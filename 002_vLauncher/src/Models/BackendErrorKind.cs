@@ -1,0 +1,11 @@
+namespace vLauncher.Models
+{
+    public enum BackendErrorKind
+    {
+        Unknown,
+        ApiError,
+        Unauthorized,
+        Unreachable,
+        TokenExpired,
+    }
+}

@@ -1,0 +1,6 @@
+namespace vLauncher.Options;
+
+public class LauncherBackendApiOptions
+{
+    public string BaseUrl { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace vLauncher.Options;
+
+public class OpenIdConnectClientOptions
+{
+    public string DiscoveryUrl { get; set; }
+}

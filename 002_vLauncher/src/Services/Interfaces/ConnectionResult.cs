@@ -1,0 +1,3 @@
+namespace vLauncher.Services.Interfaces;
+
+public record ConnectionResult(bool ConntectedToInternet, bool LBReachable, bool STSReachable);

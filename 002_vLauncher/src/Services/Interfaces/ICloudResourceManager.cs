@@ -1,0 +1,6 @@
+namespace vLauncher.Services.Interfaces;
+
+public interface ICloudResourceManager
+{
+    Task<string?> GetImagePathAsync(string imageId);
+}

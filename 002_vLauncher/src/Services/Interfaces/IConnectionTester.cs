@@ -1,0 +1,8 @@
+namespace vLauncher.Services.Interfaces;
+
+public interface IConnectionTester
+{
+    ConnectionResult LastResult { get; }
+
+    ConnectionResult TestConnection();
+}

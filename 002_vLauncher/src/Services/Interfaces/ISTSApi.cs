@@ -1,0 +1,8 @@
+using System.Net.Http;
+
+namespace vLauncher.Services.Interfaces;
+
+public interface ISTSApi
+{
+    HttpResponseMessage Ping();
+}

@@ -1,0 +1,8 @@
+namespace vLauncher.Services.Interfaces;
+
+public interface IUpdateService
+{
+    bool UpdateExists { get; }
+
+    void LaunchUpdaterUI();
+}

@@ -1,0 +1,95 @@
+using Microsoft.EntityFrameworkCore;
+using vLauncher.Models;
+using vLauncher.Services.Interfaces;
+using vLauncher.Services.Repositories.Interfaces;
+using vLauncher.ViewModels;
+
+namespace vLauncher.Tests;
+
+public class LibraryTests
+{
+    private static async Task<LauncherTestHost> SignedInHostAsync()
+    {
+        var host = await LauncherTestHost.StartAsync();
+        await host.SignInAsync();
+        await host.StoreActiveProfileAsync((await host.Get<ILauncherBackendApi>().GetUserProfile()).Value);
+        return host;
+    }
+
+    [Fact]
+    public async Task LibrarySyncStoresGroupsApplicationsAndImagesAndKeepsInstallPaths()
+    {
+        await using var host = await SignedInHostAsync();
+        await host.Get<AppGridViewModel>().SyncLibraryAsync();
+
+        await using (var context = host.NewContext())
+        {
+            var profile = await context.UserProfiles.SingleAsync(user => user.IsActive);
+            Assert.Equal(new[] { "demo-group", "pro-group" }, profile.Groups.Select(group => group.Id).OrderBy(id => id));
+            var demoGroup = profile.Groups.Single(group => group.Id == "demo-group");
+            Assert.Equal("file:///var/svn/telnoria/", demoGroup.SvnServerUri);
+            Assert.Equal(new[] { "demo-app", "locked-app" }, demoGroup.Applications.Select(app => app.Id).OrderBy(id => id));
+            var demoApp = demoGroup.Applications.Single(app => app.Id == "demo-app");
+            Assert.Equal("A small demo application", demoApp.Subtitle);
+            Assert.StartsWith(host.BaseUrl, demoApp.PreviewImage.Href);
+            Assert.Equal(5, await context.Images.CountAsync());
+
+            demoApp.InstallPath = Path.Combine(host.Folder, "Demo App");
+            await context.SaveChangesAsync();
+        }
+
+        host.Data.Applications.Single(app => app.Id == "demo-app").Subtitle = "Changed on the server";
+        await host.Get<AppGridViewModel>().SyncLibraryAsync();
+
+        await using (var context = host.NewContext())
+        {
+            var demoApp = await context.Applications.SingleAsync(app => app.Id == "demo-app");
+            Assert.Equal("Changed on the server", demoApp.Subtitle);
+            Assert.Equal(Path.Combine(host.Folder, "Demo App"), demoApp.InstallPath);
+            Assert.Equal(3, await context.Applications.CountAsync());
+            Assert.Equal(5, await context.Images.CountAsync());
+        }
+    }
+
+    [Fact]
+    public async Task AppModelStoresItsInstallPathAndDeletesTheFolder()
+    {
+        await using var host = await SignedInHostAsync();
+        await host.Get<AppGridViewModel>().SyncLibraryAsync();
+        var unitOfWork = host.Get<IUnitOfWork>();
+        var application = await unitOfWork.ApplicationManager.FindByIdAsync("pro-app");
+        var model = new AppModel2(application!, unitOfWork.UserProfileManager.GetActiveUser()!, host.Get<ILauncherSvnClient>(), unitOfWork);
+        Assert.Equal(AppState.NotInstalled, model.State);
+
+        // Without a connection the install only records the folder (the checkout needs SharpSvn,
+        // which runs on Windows only).
+        var path = Path.Combine(host.Folder, "Pro Demo");
+        model.Install(path, online: false);
+        await using (var context = host.NewContext())
+            Assert.Equal(path, (await context.Applications.FindAsync("pro-app"))!.InstallPath);
+
+        // A working copy holds read-only files.
+        Directory.CreateDirectory(Path.Combine(path, ".svn"));
+        File.WriteAllText(Path.Combine(path, ".svn", "entries"), "12");
+        File.SetAttributes(Path.Combine(path, ".svn", "entries"), FileAttributes.ReadOnly);
+        model.Delete();
+
+        Assert.False(Directory.Exists(path));
+        Assert.Equal(AppState.NotInstalled, model.State);
+        await using (var context = host.NewContext())
+            Assert.Null((await context.Applications.FindAsync("pro-app"))!.InstallPath);
+    }
+
+    [Fact]
+    public async Task ScreenshotShareComesFromTheBackendOrNamesTheError()
+    {
+        await using var host = await SignedInHostAsync();
+        var backend = host.Get<ILauncherBackendApi>();
+
+        var share = await backend.GetScreenshotShareForApplication("demo-app");
+        var missing = await backend.GetScreenshotShareForApplication("pro-app");
+
+        Assert.Equal("https://share.example.org/s/demo-app-screenshots", share.Value.String);
+        Assert.Equal(BackendErrorKind.ApiError, missing.Error.ErrorKind);
+    }
+}
