@@ -93,6 +93,49 @@ public class SignInTests
         Assert.True(failed.Error.Exception.HasValue);
     }
 
+    private sealed class SignedIn : ILoginManagerv2
+    {
+        public event EventHandler? LoginOccured { add { } remove { } }
+        public event EventHandler? LogoutOccured { add { } remove { } }
+        public bool IsLoggedIn => true;
+        public void LogIn(IdentityModel.Client.TokenResponse tokenResponse) => throw new NotSupportedException();
+        public void LogOut() => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task SignOutEndsTheStoredSession()
+    {
+        await using var host = await LauncherTestHost.StartAsync();
+        await host.SignInAsync();
+        await host.StoreActiveProfileAsync((await host.Get<ILauncherBackendApi>().GetUserProfile()).Value);
+        var unitOfWork = host.Get<vLauncher.Services.Repositories.Interfaces.IUnitOfWork>();
+
+        await new vLauncher.ViewModels.MainWindowViewModel(new SignedIn(), unitOfWork, host.Get<ITokenManager>()).EndSessionAsync();
+
+        await using var context = host.NewContext();
+        Assert.False(await context.UserProfiles.AnyAsync(user => user.IsActive));
+        Assert.False(await context.Tokens.AnyAsync());
+        Assert.Equal(BackendErrorKind.TokenExpired, (await host.Get<ILauncherBackendApi>().GetUserProfile()).Error.ErrorKind);
+    }
+
+    [Fact]
+    public async Task ProfileCacheIsFilledFromTheBackendOnceSignedInAndKept()
+    {
+        await using var host = await LauncherTestHost.StartAsync();
+        var cachePath = Path.Combine(host.Folder, "profile.json");
+        var profile = new vLauncher.Services.UserProfile_old(host.Get<ILauncherBackendApi>());
+        profile.LoadFromFile(cachePath);
+        Assert.Null(profile.UserId);
+
+        await host.SignInAsync();
+        Assert.Equal("background", profile.BackgroundImageId);
+
+        var restored = new vLauncher.Services.UserProfile_old(host.Get<ILauncherBackendApi>());
+        restored.LoadFromFile(cachePath);
+        await host.Get<ITokenManager>().Remove();
+        Assert.Equal("profile", restored.ProfileImageId);
+    }
+
     [Fact]
     public async Task TokenManagerWithoutATokenFailsToGiveOrRefreshIt()
     {

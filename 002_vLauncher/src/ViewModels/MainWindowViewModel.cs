@@ -27,6 +27,12 @@ public partial class MainWindowViewModel : ObservableObject
 
     private async void OnLogout(object? sender, EventArgs e)
     {
+        await EndSessionAsync();
+        MainWindow.Instance.Navigate<LogIn>();
+    }
+
+    internal async Task EndSessionAsync()
+    {
         var activeUser = _unitOfWork.UserProfileManager.GetActiveUser();
         if (activeUser is not null)
         {
@@ -35,6 +41,5 @@ public partial class MainWindowViewModel : ObservableObject
         }
 
         await _tokenManager.Remove();
-        MainWindow.Instance.Navigate<LogIn>();
     }
 }
