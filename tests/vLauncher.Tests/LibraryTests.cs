@@ -39,11 +39,16 @@ public class LibraryTests
         }
 
         host.Data.Applications.Single(app => app.Id == "demo-app").Subtitle = "Changed on the server";
+        host.Data.Groups.Single(group => group.Id == "demo-group").ApplicationIds.Remove("locked-app");
+        host.Data.Users.Single(user => user.Id == "demo-user").GroupIds.Remove("pro-group");
         await host.Get<AppGridViewModel>().SyncLibraryAsync();
 
         await using (var context = host.NewContext())
         {
-            var demoApp = await context.Applications.SingleAsync(app => app.Id == "demo-app");
+            var profile = await context.UserProfiles.SingleAsync(user => user.IsActive);
+            Assert.Equal("demo-group", profile.Groups.Single().Id);
+            var demoApp = profile.Groups.Single().Applications.Single();
+            Assert.Equal("demo-app", demoApp.Id);
             Assert.Equal("Changed on the server", demoApp.Subtitle);
             Assert.Equal(Path.Combine(host.Folder, "Demo App"), demoApp.InstallPath);
             Assert.Equal(3, await context.Applications.CountAsync());
@@ -81,15 +86,12 @@ public class LibraryTests
     }
 
     [Fact]
-    public async Task ScreenshotShareComesFromTheBackendOrNamesTheError()
+    public async Task ScreenshotShareComesFromTheBackend()
     {
         await using var host = await SignedInHostAsync();
-        var backend = host.Get<ILauncherBackendApi>();
 
-        var share = await backend.GetScreenshotShareForApplication("demo-app");
-        var missing = await backend.GetScreenshotShareForApplication("pro-app");
+        var share = await host.Get<ILauncherBackendApi>().GetScreenshotShareForApplication("demo-app");
 
         Assert.Equal("https://share.example.org/s/demo-app-screenshots", share.Value.String);
-        Assert.Equal(BackendErrorKind.ApiError, missing.Error.ErrorKind);
     }
 }

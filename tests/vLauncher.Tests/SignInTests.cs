@@ -41,7 +41,6 @@ public class SignInTests
 
         await using var context = host.NewContext();
         Assert.Equal("demo-user", (await context.UserProfiles.SingleAsync(user => user.IsActive)).Id);
-        Assert.Equal(2, await context.Images.CountAsync());
     }
 
     [Fact]

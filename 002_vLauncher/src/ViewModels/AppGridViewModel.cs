@@ -74,8 +74,8 @@ public partial class AppGridViewModel : ObservableObject
 
     /// <summary>
     /// Stores the user's groups and their applications, updating rows already stored (their
-    /// install path stays) and linking the groups to the active profile. A failed call keeps what
-    /// is stored.
+    /// install path stays) and linking the profile and each group to exactly what the backend
+    /// returned; unlinked rows stay. A failed call keeps what is stored.
     /// </summary>
     internal async Task SyncLibraryAsync()
     {
@@ -87,6 +87,7 @@ public partial class AppGridViewModel : ObservableObject
         if (groupsResult.IsFailure)
             return;
 
+        userProfile.Groups.RemoveAll(group => groupsResult.Value.All(dto => dto.Id != group.Id));
         foreach (var groupDto in groupsResult.Value)
         {
             var group = await StoreAsync(groupDto.Id, groupDto, _unitOfWork.GroupManager);
@@ -97,6 +98,7 @@ public partial class AppGridViewModel : ObservableObject
             if (applicationsResult.IsFailure)
                 continue;
 
+            group.Applications.RemoveAll(application => applicationsResult.Value.All(dto => dto.Id != application.Id));
             foreach (var applicationDto in applicationsResult.Value)
             {
                 var application = await StoreAsync(applicationDto.Id, applicationDto, _unitOfWork.ApplicationManager);
