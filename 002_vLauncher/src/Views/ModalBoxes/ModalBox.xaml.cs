@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Media;
 using vLauncher.Helpers;
+using vLauncher.Resources;
 
 namespace vLauncher.Views.ModalBoxes;
 
@@ -81,7 +81,7 @@ public partial class ModalBox : Window
     {
         var box = (ModalBox)d;
         box.Frame.BorderBrush = (ModalBoxType)e.NewValue == ModalBoxType.Warning
-            ? new SolidColorBrush(Color.FromRgb(220, 70, 70))
-            : new SolidColorBrush(Color.FromRgb(100, 110, 125));
+            ? TelnoriaColors.vRed
+            : TelnoriaColors.vLightGrey;
     }
 }
