@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.EntityFrameworkCore;
 using vLauncher.Models;
 using vLauncher.Services.Interfaces;
@@ -41,6 +43,37 @@ public class SignInTests
 
         await using var context = host.NewContext();
         Assert.Equal("demo-user", (await context.UserProfiles.SingleAsync(user => user.IsActive)).Id);
+    }
+
+    [Fact]
+    public async Task SignInFailuresComeBackAsErrorsAndAFailedDiscoveryIsAskedAgain()
+    {
+        await using var host = await LauncherTestHost.StartAsync();
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
+        probe.Stop();
+        var client = new vLauncher.Services.OpenIdConnectClient(host.Get<IHttpClientFactory>(),
+            Microsoft.Extensions.Options.Options.Create(new vLauncher.Options.OpenIdConnectClientOptions { DiscoveryUrl = url }), host.Get<AutoMapper.IMapper>());
+
+        // The sign-in service is down at the first attempt and up at the second.
+        Assert.True((await client.Authenticate()).IsFailure);
+        await using var server = TelnoriaServer.StandIn.Create(host.Data, url);
+        await server.StartAsync();
+        var authentication = await client.Authenticate();
+        Assert.True(authentication.IsSuccess);
+
+        // Another program holds the redirect port, so the listener cannot start.
+        var redirectPort = new TcpListener(IPAddress.IPv6Any, 44338) { Server = { DualMode = true } };
+        redirectPort.Start();
+        try
+        {
+            Assert.Equal(OpenIdErrorKind.Unknown, (await authentication.Value.RetrieveTokens()).Error.ErrorKind);
+        }
+        finally
+        {
+            redirectPort.Stop();
+        }
     }
 
     [Fact]

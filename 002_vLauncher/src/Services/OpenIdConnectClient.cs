@@ -33,7 +33,8 @@ internal class OpenIdConnectClient : IOpenIdConnectClient
     private readonly IMapper _mapper;
     private readonly OpenIdConnectClientOptions _options;
     /// <summary>
-    /// Fetched once and cached for the lifetime of the instance, an error response included.
+    /// Fetched once and cached for the lifetime of the instance; an error response is fetched
+    /// again on the next use.
     /// </summary>
     private DiscoveryDocumentResponse discoveryDocument;
     private string? codeVerifier;
@@ -120,10 +121,11 @@ internal class OpenIdConnectClient : IOpenIdConnectClient
         // Captured before waiting so the exchange uses the verifier in effect when the wait began.
         string? verifier = codeVerifier;
         string loginResponse;
-        loginResponse = await ListenForAutorizationCode();
         {
             try
             {
+                // Inside the try, so a listener that cannot start ends as an error result.
+                loginResponse = await ListenForAutorizationCode();
                 DiscoveryDocumentResponse d = await DiscoveryDocument();
                 if (d.IsError) return new Error<OpenIdErrorKind>(d.ErrorType.ToOpenIdErrorKind(), new Exception(d.Error));
                 TokenResponse tokenResponse = await client.RequestAuthorizationCodeTokenAsync(new AuthorizationCodeTokenRequest
@@ -204,7 +206,7 @@ internal class OpenIdConnectClient : IOpenIdConnectClient
 
     private async Task<DiscoveryDocumentResponse> DiscoveryDocument()
     {
-        if (discoveryDocument is null)
+        if (discoveryDocument is null || discoveryDocument.IsError)
         {
             using var client = _httpClientFactory.CreateClient("OpenIdConnectClient");
             discoveryDocument = await client.GetDiscoveryDocumentAsync(_options.DiscoveryUrl);
