@@ -85,6 +85,50 @@ public class LibraryTests
             Assert.Null((await context.Applications.FindAsync("pro-app"))!.InstallPath);
     }
 
+    private sealed class AppPaths : IAppPathRepository
+    {
+        public string Path { get; set; } = string.Empty;
+        public string GetAppPath(string appId) => Path;
+        public void SetAppPath(string appId, string path) => Path = path;
+        public void RemoveAppPath(string appId) => Path = string.Empty;
+    }
+
+    [Fact]
+    public async Task StartHandsTheUploadCredentialsOverAsSeparateArguments()
+    {
+        await using var host = await SignedInHostAsync();
+        await host.Get<AppGridViewModel>().SyncLibraryAsync();
+        var unitOfWork = host.Get<IUnitOfWork>();
+        var application = (await unitOfWork.ApplicationManager.FindByIdAsync("pro-app"))!;
+        var model = new AppModel2(application, unitOfWork.UserProfileManager.GetActiveUser()!, host.Get<ILauncherSvnClient>(), unitOfWork);
+        var exited = new SemaphoreSlim(0);
+        model.ApplicationExit += (sender, args) => exited.Release();
+
+        // Without an executable the start fails, and still reports the end of the run.
+        application.InstallPath = Directory.CreateDirectory(Path.Combine(host.Folder, "Pro Demo")).FullName;
+        Assert.ThrowsAny<Exception>(() => model.Start("demo", "secret"));
+        Assert.True(exited.Wait(0));
+
+        // The executable writes down the arguments it receives, one a line.
+        var executable = Path.Combine(application.InstallPath, "Pro Demo.exe");
+        File.WriteAllText(executable, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\n");
+        File.SetUnixFileMode(executable, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        const string password = "a \"quoted\" pass\\";
+        string[] expected = ["FeatureLevel=Pro", $"UploadPassword={password}", "UploadUsername=demo"];
+
+        model.Start("demo", password);
+        Assert.True(await exited.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Equal(expected, File.ReadAllLines(executable + ".args"));
+
+        var paths = new AppPaths();
+        var older = new AppModel(new AppInfo { Id = "pro-app", FeatureLevel = vCloudPublics.DTOs.FeatureLevel.Pro }, new SvnInfo(), host.Get<ILauncherSvnClient>(), paths);
+        older.ApplicationExit += (sender, args) => exited.Release();
+        paths.Path = application.InstallPath;
+        older.Start("demo", password);
+        Assert.True(await exited.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.Equal(expected, File.ReadAllLines(executable + ".args"));
+    }
+
     [Fact]
     public async Task ScreenshotShareComesFromTheBackend()
     {

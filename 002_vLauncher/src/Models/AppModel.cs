@@ -214,8 +214,8 @@ public class AppModel
             _applicationProcess = new Process();
             _applicationProcess.StartInfo.FileName = exeFile!.FullName;
             _applicationProcess.StartInfo.Arguments = _appInfo.GetExecutionArgs();
-            _applicationProcess.StartInfo.Arguments += $" UploadPassword=\"{uploadPassword}\"";
-            _applicationProcess.StartInfo.Arguments += $" UploadUsername=\"{uploadUsername}\"";
+            _applicationProcess.StartInfo.Arguments += $" UploadPassword=\"{AppModel2.EscapeArgument(uploadPassword)}\"";
+            _applicationProcess.StartInfo.Arguments += $" UploadUsername=\"{AppModel2.EscapeArgument(uploadUsername)}\"";
             _applicationProcess.EnableRaisingEvents = true;
             // Set before Start so an early exit is still reported; clearing the process also stops
             // later foreground searches.

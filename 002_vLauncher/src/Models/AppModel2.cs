@@ -304,7 +304,7 @@ namespace vLauncher.Models
         /// trailing backslashes are doubled because the caller appends a closing quote. Example:
         /// a\"b becomes a\\\"b, and x\ becomes x\\.
         /// </summary>
-        private static string EscapeArgument(string value)
+        internal static string EscapeArgument(string value)
         {
             if (string.IsNullOrEmpty(value))
                 return value;
