@@ -56,8 +56,8 @@ namespace vLauncher.ViewModels
         private AppState appState;
 
         /// <summary>
-        /// These flags make up IsBusy. Install and delete set and clear them around their work, and
-        /// isRunning is cleared only by the model's ApplicationExit event.
+        /// These flags make up IsBusy. Install, update and delete set and clear them around their
+        /// work, and isRunning is cleared only by the model's ApplicationExit event.
         /// </summary>
         private bool isInstalling = false;
         private bool isDeleting = false;
@@ -151,7 +151,7 @@ namespace vLauncher.ViewModels
                         break;
                 }
 
-                ModalBoxDialogs.ShowMessageModalBox(message, "Info", ModalBoxButtons.Yes, ModalBoxType.Info, "", "Bestätigen");
+                ModalBoxDialogs.ShowMessageModalBox(message, "Info", ModalBoxButtons.Yes, ModalBoxType.Info, "Bestätigen", "");
             }
         }
 
@@ -236,8 +236,8 @@ namespace vLauncher.ViewModels
             }
             catch (Exception ex)
             {
-                // If Start throws, isRunning stays true, so later clicks go to PullIntoForeground
-                // until an ApplicationExit event clears the flag.
+                // Start raises ApplicationExit before it rethrows, so isRunning is already cleared
+                // and the next click starts again.
                 InfoTextColor = TelnoriaColors.vLightGrey;
                 InfoText = _appModel.Subtitle;
 
@@ -271,6 +271,9 @@ namespace vLauncher.ViewModels
         [RelayCommand(CanExecute = nameof(CanUpdateApplication))]
         private async Task UpdateApplication()
         {
+            // Set for the whole update, so install and delete stay blocked while it runs.
+            isUpdating = true;
+
             // Leaves the options view and goes back to the card, so the progress text is visible
             // while the update runs.
             SwitchContext();
@@ -281,6 +284,8 @@ namespace vLauncher.ViewModels
 
             InfoText = _appModel.Subtitle;
             InfoTextColor = TelnoriaColors.vLightGrey;
+
+            isUpdating = false;
         }
 
         /// <summary>
