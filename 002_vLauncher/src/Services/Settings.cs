@@ -63,9 +63,9 @@ internal class Settings : ISettings
         get => useProxy;
         set
         {
-            // Only a change of value touches the proxy, so setting the same value again does
-            // nothing.
-            if (value == useProxy) return;
+            // Turning the proxy off again does nothing; turning it on always applies the current
+            // fields, so corrected fields take effect while the flag is already on.
+            if (!value && !useProxy) return;
 
             useProxy = value;
 
