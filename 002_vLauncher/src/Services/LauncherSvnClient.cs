@@ -36,15 +36,12 @@ public class LauncherSvnClient : ILauncherSvnClient
         bool applicationShutDown = false;
 
         // The Exit event is subscribed on the UI thread because Checkout is called from background
-        // threads.
-        Application.Current.Dispatcher.Invoke(() =>
+        // threads; the handler is removed again when the checkout ends.
+        ExitEventHandler onExit = (object sender, ExitEventArgs args) =>
         {
-            // A new handler is added on every call and never removed.
-            Application.Current.Exit += (object sender, ExitEventArgs args) =>
-            {
-                applicationShutDown = true;
-            };
-        });
+            applicationShutDown = true;
+        };
+        Application.Current.Dispatcher.Invoke(() => Application.Current.Exit += onExit);
 
         client.Authentication.ForceCredentials(svnInfo.SvnUserName, svnInfo.SvnPassword);
 
@@ -112,6 +109,10 @@ public class LauncherSvnClient : ILauncherSvnClient
                 throw;
             }
         }
+        finally
+        {
+            Application.Current?.Dispatcher.Invoke(() => Application.Current.Exit -= onExit);
+        }
     }
 
     /// <summary>
@@ -122,6 +123,7 @@ public class LauncherSvnClient : ILauncherSvnClient
     {
         using SvnClient client = new();
         client.HandleProxySettings(_settings);
+        client.Authentication.ForceCredentials(svnInfo.SvnUserName, svnInfo.SvnPassword);
 
         try
         {
