@@ -65,6 +65,10 @@ public partial class AppGrid : UserControl
         // Tiles are rebuilt from scratch on every source change, so old presenters must go first.
         ApplicationGrid.Children.Clear();
 
+        // A null source, such as a binding whose source is reset, leaves the grid empty.
+        if (ItemsSource is null)
+            return;
+
         // Each column of tiles takes 8 grid columns (tile plus spacer pairs) and holds two apps,
         // so n apps need ceil(n/2)*8-1 columns; for 5 apps that is 3*8-1 = 23.
         if (ApplicationGrid.ColumnDefinitions.Count < Math.Ceiling((double)ItemsSource.Count() / 2) * 8 - 1)

@@ -32,15 +32,24 @@ namespace vLauncher.Views
 				new PropertyMetadata(null, OnAboutCommandChanged));
 
 		private LogoElement _logo;
+		private static LauncherInfo _shown;
+
+		static LauncherInfo()
+		{
+			// This class handler fires for a mouse press anywhere in any Window, so a press
+			// outside this control collapses it. Class handlers cannot be removed, so it is
+			// registered once and reaches only the panel on show.
+			EventManager.RegisterClassHandler(typeof(Window), PreviewMouseDownEvent,
+				new MouseButtonEventHandler((sender, e) => _shown?.OnPreviewMouseDownEvent(sender, e)));
+		}
 
 		public LauncherInfo()
 		{
 			InitializeComponent();
 			// The update badge starts hidden until NotificationBubbleVisible becomes true.
 			UpdateButton.SetValue(NotificationVisibilityDependencyExtension.NotificationVisibilityProperty, Visibility.Hidden);
-			// This class handler fires for a mouse press anywhere in any Window, so a press
-			// outside this control collapses it.
-			EventManager.RegisterClassHandler(typeof(Window), PreviewMouseDownEvent, new MouseButtonEventHandler(OnPreviewMouseDownEvent));
+			Loaded += (sender, args) => _shown = this;
+			Unloaded += (sender, args) => { if (_shown == this) _shown = null; };
 		}
 
 		private void OnPreviewMouseDownEvent(object sender, MouseButtonEventArgs e)
@@ -49,9 +58,9 @@ namespace vLauncher.Views
 				Visibility = Visibility.Collapsed;
 		}
 
-		public Visibility NotificationBubbleVisible
+		public bool NotificationBubbleVisible
 		{
-			get => (Visibility)GetValue(NotificationBubbleVisibleProperty);
+			get => (bool)GetValue(NotificationBubbleVisibleProperty);
 			set => SetValue(NotificationBubbleVisibleProperty, value);
 		}
 

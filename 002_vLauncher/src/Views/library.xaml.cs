@@ -51,14 +51,23 @@ namespace vLauncher.Views
 			view.LowerLayoutGrid.Background = new ImageBrush(bitmap);
 		}
 
+		private static Library _shown;
+
+		static Library()
+		{
+			// Class handlers run for every ModalBox anywhere, not only those inside this screen.
+			// They cannot be removed, so they are registered once and reach only the screen on show.
+			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxOpenedEvent,
+				new RoutedEventHandler((sender, e) => _shown?.LoadedModalBox(sender, e)));
+			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxClosedEvent,
+				new RoutedEventHandler((sender, e) => _shown?.UnloadedModalBox(sender, e)));
+		}
+
 		public Library()
 		{
 			InitializeComponent();
-			// Class handlers run for every ModalBox anywhere, not only those inside this screen.
-			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxOpenedEvent,
-				new RoutedEventHandler(LoadedModalBox));
-			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxClosedEvent,
-				new RoutedEventHandler(UnloadedModalBox));
+			Loaded += (sender, args) => _shown = this;
+			Unloaded += (sender, args) => { if (_shown == this) _shown = null; };
 
 			Loaded += (sender, args) =>
 			{

@@ -10,15 +10,24 @@ namespace vLauncher.Views
 {
 	public partial class LogIn : UserControl
 	{
+		private static LogIn _shown;
+
+		static LogIn()
+		{
+			// The same class handlers as Library. Class handlers cannot be removed, so they are
+			// registered once and reach only the screen on show, which adds a blur layer.
+			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxOpenedEvent,
+				new RoutedEventHandler((sender, e) => _shown?.LoadedModalBox(sender, e)));
+			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxClosedEvent,
+				new RoutedEventHandler((sender, e) => _shown?.UnloadedModalBox(sender, e)));
+		}
+
 		public LogIn(LoginPageViewModel viewModel, ISettings settings)
 		{
 			InitializeComponent();
-			// The same class handlers as Library are registered here, so each ModalBox open adds a
-			// blur layer in every constructed screen.
-			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxOpenedEvent,
-				new RoutedEventHandler(LoadedModalBox));
-			EventManager.RegisterClassHandler(typeof(ModalBox), ModalBox.ModalBoxClosedEvent,
-				new RoutedEventHandler(UnloadedModalBox));
+			// Before the sign-in below starts, so its dialogs already blur this screen.
+			Loaded += (sender, args) => _shown = this;
+			Unloaded += (sender, args) => { if (_shown == this) _shown = null; };
 
 			DataContext = viewModel;
 			// Sign-in starts once the screen is shown, so its dialogs have a window to sit over.
