@@ -187,6 +187,10 @@ public class AppModel
             var sizeOnDisk = (float)asGiB;
             SizeOnDisk = sizeOnDisk;
         }
+        else
+        {
+            SizeOnDisk = null;
+        }
 
 
         State = state;
@@ -221,6 +225,7 @@ public class AppModel
             // later foreground searches.
             _applicationProcess.Exited += (sender, args) =>
             {
+                (sender as Process)?.Dispose();
                 _applicationProcess = null;
                 CancelPullIntoForeGround();
                 ApplicationExit?.Invoke(this, args);
@@ -265,7 +270,7 @@ public class AppModel
             }
             catch (Exception)
             {
-                return;
+                continue;
             }
         }
 
@@ -275,8 +280,8 @@ public class AppModel
         }
 
         // Polls up to 20 times at 500 ms, about 10 seconds, for the child's main window before
-        // giving up.
-        for (var i = 0; i < 20; i++)
+        // giving up, and stops early once the search is cancelled.
+        for (var i = 0; i < 20 && !_pullIntoForegroundWorker.CancellationPending; i++)
         {
             if (shippingProc.MainWindowHandle != IntPtr.Zero)
             {

@@ -247,9 +247,11 @@ namespace vLauncher.Models
             if (state == State)
                 return;
 
-            // Immediatly update the size on disk
+            // Immediatly update the size on disk; an application that is not installed has none.
             if (state > AppState.NotInstalled)
                 SizeOnDisk = (float)(new DirectoryInfo(LocalPath).DirSize() / Math.Pow(1024, 3));
+            else
+                SizeOnDisk = null;
 
             State = state;
             StateChanged?.Invoke(this, EventArgs.Empty);
@@ -281,10 +283,11 @@ namespace vLauncher.Models
                 _applicationProcess.StartInfo.FileName = execFile.FullName;
                 _applicationProcess.StartInfo.Arguments = $"{_telnoriaApplication.GetExecutionArgs()} UploadPassword=\"{EscapeArgument(uploadPassword)}\" UploadUsername=\"{EscapeArgument(uploadUsername)}\"";
                 _applicationProcess.EnableRaisingEvents = true;
-                // When the process exits, the reference is cleared and any pending foreground
-                // search is cancelled before listeners are told.
+                // When the process exits, it is disposed, the reference is cleared and any pending
+                // foreground search is cancelled before listeners are told.
                 _applicationProcess.Exited += new EventHandler((sender, args) =>
                 {
+                    (sender as Process)?.Dispose();
                     _applicationProcess = null;
                     CancelPullIntoForeGround();
                     ApplicationExit?.Invoke(this, args);
@@ -357,17 +360,17 @@ namespace vLauncher.Models
                 }
                 catch
                 {
-                    // If reading the parent of any candidate fails, the whole search is abandoned.
-                    return;
+                    // A candidate whose parent cannot be read is skipped.
+                    continue;
                 }
             }
 
             if (foundProcess == null)
                 return;
 
-            // Waits up to about 10 seconds (20 × 500 ms) for the child to create a main window.
-            // The cancellation flag is not checked inside this loop.
-            for (int i = 0; i < 20; i++)
+            // Waits up to about 10 seconds (20 × 500 ms) for the child to create a main window,
+            // and stops early once the search is cancelled.
+            for (int i = 0; i < 20 && !_pullIntoForegroundWorker.CancellationPending; i++)
             {
                 if (foundProcess.MainWindowHandle != IntPtr.Zero)
                 {

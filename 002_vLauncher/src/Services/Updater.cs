@@ -36,7 +36,7 @@ internal class Updater
     {
         // No updater next to the working directory counts as no update found.
         if (!File.Exists(updaterExe)) return UpdaterStatusInfo.NoUpdatesFound;
-        var p = new Process
+        using var p = new Process
         {
             StartInfo =
             {
@@ -54,7 +54,7 @@ internal class Updater
     public static void LaunchUpdaterUI()
     {
         if (!File.Exists(updaterExe)) return;
-        var p = new Process
+        using var p = new Process
         {
             StartInfo =
             {

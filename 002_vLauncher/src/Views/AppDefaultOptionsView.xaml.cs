@@ -286,6 +286,7 @@ public partial class AppDefaultOptionsView : UserControl
             {
                 case vLauncher.Models.AppState.Outdated:
                     control.RevisionNumberButton.Template = control.FindResource("vSquareButton") as ControlTemplate;
+                    control.RevisionNumberButton.ClearValue(CursorProperty);
                     control.RevisionNumberButton.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
                     control.RevisionNumberButton.Content = $"Update auf Revision {control.RevisionNumber}";
                     // The command is bound by path against the inherited DataContext, so that
@@ -304,6 +305,7 @@ public partial class AppDefaultOptionsView : UserControl
                 // Incomplete reuses the update command to resume the download.
                 case vLauncher.Models.AppState.Incomplete:
                     control.RevisionNumberButton.Template = control.FindResource("vSquareButton") as ControlTemplate;
+                    control.RevisionNumberButton.ClearValue(CursorProperty);
                     control.RevisionNumberButton.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
                     control.RevisionNumberButton.Content = $"Download fortsetzen";
                     control.RevisionNumberButton.SetBinding(Button.CommandProperty, "UpdateApplicationCommand");
