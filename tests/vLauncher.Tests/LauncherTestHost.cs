@@ -143,7 +143,7 @@ internal sealed class FixedOnlineMode(OnlineMode onlineMode) : IOnlineModeManage
 {
     public OnlineMode OnlineMode => onlineMode;
 
-    public event EventHandler? OnOnlineModeChangd { add { } remove { } }
+    public event EventHandler? OnOnlineModeChanged { add { } remove { } }
 
     public void SwitchOnlineMode(OnlineMode mode) => throw new NotSupportedException();
 }

@@ -49,7 +49,7 @@ public class OnlineModeTests
 
         var online = Manager(true, true, true, true);
         var changes = 0;
-        online.OnOnlineModeChangd += (sender, args) => changes++;
+        online.OnOnlineModeChanged += (sender, args) => changes++;
         online.SwitchOnlineMode(OnlineMode.Offline);
         online.SwitchOnlineMode(OnlineMode.Offline);
         online.SwitchOnlineMode(OnlineMode.Online);

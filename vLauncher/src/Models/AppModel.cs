@@ -18,7 +18,7 @@ public class AppModel
     private readonly IAppPathRepository _appPathRepository;
     private readonly AppInfo _appInfo;
     private readonly SvnInfo _svnInfo;
-    private readonly ILauncherSvnClient _snvClient;
+    private readonly ILauncherSvnClient _svnClient;
     private readonly BackgroundWorker _pullIntoForegroundWorker;
     private Process? _applicationProcess;
 
@@ -64,7 +64,7 @@ public class AppModel
         _appPathRepository = appPathRepository;
         _appInfo = appInfo;
         _svnInfo = svnInfo;
-        _snvClient = svnClient;
+        _svnClient = svnClient;
         // Runs the foreground search off the calling thread so its polling delays do not block it.
         _pullIntoForegroundWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
         _pullIntoForegroundWorker.DoWork += PullIntoForegroundWork;
@@ -76,7 +76,7 @@ public class AppModel
     {
         try
         {
-            _snvClient.Checkout(path, _svnInfo, args =>
+            _svnClient.Checkout(path, _svnInfo, args =>
             {
                 UpdateProgressed?.Invoke(this, args.Progress);
             });
@@ -99,7 +99,7 @@ public class AppModel
     {
         // A folder that exists but is not a working copy is wiped and recreated only while the app
         // is not installed, so a checkout can start from an empty directory.
-        if (Directory.Exists(path) && !_snvClient.IsWorkingCopy(path) && State == AppState.NotInstalled)
+        if (Directory.Exists(path) && !_svnClient.IsWorkingCopy(path) && State == AppState.NotInstalled)
         {
             new DirectoryInfo(path) { Attributes = FileAttributes.Normal }.ForceDelete();
             Directory.CreateDirectory(path);
@@ -142,19 +142,19 @@ public class AppModel
             return string.Empty;
         }
 
-        return _snvClient.GetLastLog(LocalPath, _svnInfo);
+        return _svnClient.GetLastLog(LocalPath, _svnInfo);
     }
 
     private int GetRevision()
     {
         if (State == AppState.Outdated)
         {
-            return _snvClient.GetRepoRevisionNumber(_svnInfo.RepositoryPath);
+            return _svnClient.GetRepoRevisionNumber(_svnInfo.RepositoryPath);
         }
 
         if (State == AppState.UptoDate)
         {
-            return _snvClient.GetLocalRevisionNumber(LocalPath);
+            return _svnClient.GetLocalRevisionNumber(LocalPath);
         }
 
         return 0;
@@ -169,7 +169,7 @@ public class AppModel
     {
         var state = string.IsNullOrEmpty(LocalPath) || !Directory.Exists(LocalPath) 
             ? AppState.NotInstalled 
-            : _snvClient.Status(LocalPath, _svnInfo);
+            : _svnClient.Status(LocalPath, _svnInfo);
 
         // An unchanged state returns early, so StateChanged fires only on a real change and the
         // size is not measured again.

@@ -43,7 +43,7 @@ internal class LauncherBackendApi : ILauncherBackendApi
     /// <summary>
     /// The id is appended unencoded, so it must already be safe in a query string.
     /// </summary>
-    public Task<Result<List<ApplicationDTO>, Error<BackendErrorKind>>> GetAllApplicaitonsForGroup(string groupId)
+    public Task<Result<List<ApplicationDTO>, Error<BackendErrorKind>>> GetAllApplicationsForGroup(string groupId)
         => Get<List<ApplicationDTO>>("api/v1/applications/GetAllApplicaitonsForGroup?groupId=" + groupId);
 
     public Task<Result<List<GroupConfigDTO>, Error<BackendErrorKind>>> GetAllGroupsForUser()

@@ -42,7 +42,7 @@ internal class LoginManager : ILoginManagerv2
 
         // When the token service is reachable, a token is required; when it is not, a cached user
         // id is enough, so offline starts still count as logged in.
-        if(connectionTester.LastResult.ConntectedToInternet && connectionTester.LastResult.STSReachable)
+        if(connectionTester.LastResult.ConnectedToInternet && connectionTester.LastResult.STSReachable)
         {
             IsLoggedIn = !string.IsNullOrEmpty(_userTokenStore.AccessToken) &&
                          !string.IsNullOrEmpty(_userProfile.UserId);

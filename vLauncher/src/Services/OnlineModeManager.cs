@@ -4,7 +4,7 @@ using vLauncher.Services.Interfaces;
 namespace vLauncher.Services;
 
 /// <summary>
-/// Holds the current online level; raises OnOnlineModeChangd only when the value actually changes.
+/// Holds the current online level; raises OnOnlineModeChanged only when the value actually changes.
 /// </summary>
 internal class OnlineModeManager : IOnlineModeManager
 {
@@ -20,12 +20,12 @@ internal class OnlineModeManager : IOnlineModeManager
             if(onlineMode != value)
             {
                 onlineMode = value;
-                OnOnlineModeChangd?.Invoke(this, EventArgs.Empty);
+                OnOnlineModeChanged?.Invoke(this, EventArgs.Empty);
             }
         }
     }
 
-    public event EventHandler OnOnlineModeChangd;
+    public event EventHandler OnOnlineModeChanged;
 
     public OnlineModeManager(IConnectionTester connectionTester, IUserTokenStore userTokenStore)
     {
@@ -37,7 +37,7 @@ internal class OnlineModeManager : IOnlineModeManager
         // missing backend, token service or valid token means OnlyAppUpdates.
         var lastConnection = _connectionTester.LastResult;
 
-        if(!lastConnection.ConntectedToInternet)
+        if(!lastConnection.ConnectedToInternet)
         {
             OnlineMode = OnlineMode.Offline;
             return;
@@ -61,7 +61,7 @@ internal class OnlineModeManager : IOnlineModeManager
     {
         var lastConnection = _connectionTester.LastResult;
 
-        if(!lastConnection.ConntectedToInternet && onlineMode != OnlineMode.Offline) return;
+        if(!lastConnection.ConnectedToInternet && onlineMode != OnlineMode.Offline) return;
 
         if(!lastConnection.LBReachable || !lastConnection.STSReachable || !_userTokenStore.IsValid)
         {

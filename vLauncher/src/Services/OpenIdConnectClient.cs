@@ -125,7 +125,7 @@ internal class OpenIdConnectClient : IOpenIdConnectClient
             try
             {
                 // Inside the try, so a listener that cannot start ends as an error result.
-                loginResponse = await ListenForAutorizationCode();
+                loginResponse = await ListenForAuthorizationCode();
                 DiscoveryDocumentResponse d = await DiscoveryDocument();
                 if (d.IsError) return new Error<OpenIdErrorKind>(d.ErrorType.ToOpenIdErrorKind(), new Exception(d.Error));
                 TokenResponse tokenResponse = await client.RequestAuthorizationCodeTokenAsync(new AuthorizationCodeTokenRequest
@@ -153,7 +153,7 @@ internal class OpenIdConnectClient : IOpenIdConnectClient
     /// Answers every request, but only one whose state matches ends the wait; other requests get
     /// 400 and listening continues.
     /// </summary>
-    private Task<string> ListenForAutorizationCode()
+    private Task<string> ListenForAuthorizationCode()
     {
         // Read before the background task starts so a later Authenticate call does not change what
         // this listener accepts.

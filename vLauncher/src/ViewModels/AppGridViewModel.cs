@@ -94,7 +94,7 @@ public partial class AppGridViewModel : ObservableObject
             if (!userProfile.Groups.Contains(group))
                 userProfile.Groups.Add(group);
 
-            var applicationsResult = await _launcherBackendApi.GetAllApplicaitonsForGroup(groupDto.Id);
+            var applicationsResult = await _launcherBackendApi.GetAllApplicationsForGroup(groupDto.Id);
             if (applicationsResult.IsFailure)
                 continue;
 

@@ -222,7 +222,7 @@ namespace vLauncher.ViewModels
 
             // subscribe to online mode changed event
             this._onlineModeManager = onlineModeManager;
-            this._onlineModeManager.OnOnlineModeChangd += OnOnlineStateChanged;
+            this._onlineModeManager.OnOnlineModeChanged += OnOnlineStateChanged;
 
             this._appModel = appModel;
 
@@ -250,7 +250,7 @@ namespace vLauncher.ViewModels
             this.RunCommand = new Command(RunApplication, CanRunApplication);
             this.UpdateCommand = new Command(UpdateApplication, CanUpdateApplication);
             this.DeleteCommand = new Command(DeleteApplication, CanDeleteApplication);
-            this.InstallCommand = new Command(InstallApplication, CanInsatllApplication);
+            this.InstallCommand = new Command(InstallApplication, CanInstallApplication);
             this.OpenLocalScreenshotFolderCommand = new Command(OpenLocalScreenshotFolder, CanOpenLocalScreenshotFolder);
             this.OpenCloudScreenshotLinkCommand = new Command(OpenCloudScreenshotLink, CanOpenCloudScreenshotLink);
             this.ContextButtonCommand = new Command(SwitchContext);
@@ -569,7 +569,7 @@ namespace vLauncher.ViewModels
         /// Exact equality, unlike the flag tests elsewhere: a state that combines NotInstalled with
         /// another flag cannot install.
         /// </summary>
-        private bool CanInsatllApplication()
+        private bool CanInstallApplication()
         {
             // can install when app is not installed and no worker is busy
 
@@ -658,20 +658,20 @@ namespace vLauncher.ViewModels
         {
             SetupAppCardView();
             ContextButton = new CloudContextButton(this);
-            ContextButton.SetBinding(CloudContextButton.CommandPorperty, "ContextButtonCommand");
+            ContextButton.SetBinding(CloudContextButton.CommandProperty, "ContextButtonCommand");
         }
 
         private void SetupOutDated()
         {
             ContextButton = new DefaultContextButton(this, true);
-            ContextButton.SetBinding(DefaultContextButton.CommandPorperty, "ContextButtonCommand");
+            ContextButton.SetBinding(DefaultContextButton.CommandProperty, "ContextButtonCommand");
             SetupAppCardView();
         }
 
         private void SetupUpToDate()
         {
             ContextButton = new DefaultContextButton(this, false);
-            ContextButton.SetBinding(DefaultContextButton.CommandPorperty, "ContextButtonCommand");
+            ContextButton.SetBinding(DefaultContextButton.CommandProperty, "ContextButtonCommand");
             SetupAppCardView();
         }
 
@@ -689,12 +689,12 @@ namespace vLauncher.ViewModels
         {
             if (CardView != null) { BindingOperations.ClearAllBindings(CardView); }
             CardView = new AppDownloadOptionsView(this);
-            CardView.SetBinding(AppDownloadOptionsView.DownloadCommandPorperty, "InstallCommand");
+            CardView.SetBinding(AppDownloadOptionsView.DownloadCommandProperty, "InstallCommand");
             CardView.SetBinding(AppDownloadOptionsView.ContextButtonProperty, "ContextButton");
             // Replacing ContextButton after binding the new view lets that view pick up the close
             // button through its ContextButton binding.
             ContextButton = new CloseContextButton(this);
-            ContextButton.SetBinding(CloseContextButton.CommandPorperty, "ContextButtonCommand");
+            ContextButton.SetBinding(CloseContextButton.CommandProperty, "ContextButtonCommand");
 
         }
 
@@ -704,14 +704,14 @@ namespace vLauncher.ViewModels
             CardView = new AppDefaultOptionsView(this);
             CardView.SetBinding(AppDefaultOptionsView.AppStateProperty, "AppState");
             CardView.SetBinding(AppDefaultOptionsView.SizeOnDiskProperty, "SizeOnDisk");
-            CardView.SetBinding(AppDefaultOptionsView.RevisionNumberPorperty, "VersionNumber");
-            CardView.SetBinding(AppDefaultOptionsView.DeleteCommandPorperty, "DeleteCommand");
-            CardView.SetBinding(AppDefaultOptionsView.ShowPatchNotesCommandPorperty, "ShowPatchNotesCommand");
+            CardView.SetBinding(AppDefaultOptionsView.RevisionNumberProperty, "VersionNumber");
+            CardView.SetBinding(AppDefaultOptionsView.DeleteCommandProperty, "DeleteCommand");
+            CardView.SetBinding(AppDefaultOptionsView.ShowPatchNotesCommandProperty, "ShowPatchNotesCommand");
             CardView.SetBinding(AppDefaultOptionsView.ContextButtonProperty, "ContextButton");
             CardView.SetBinding(AppDefaultOptionsView.LocalScreenshotCommandProperty, "OpenLocalScreenshotFolderCommand");
             CardView.SetBinding(AppDefaultOptionsView.CloudScreenshotCommandProperty, "OpenCloudScreenshotLinkCommand");
             ContextButton = new CloseContextButton(this);
-            ContextButton.SetBinding(CloseContextButton.CommandPorperty, "ContextButtonCommand");
+            ContextButton.SetBinding(CloseContextButton.CommandProperty, "ContextButtonCommand");
         }
 
 

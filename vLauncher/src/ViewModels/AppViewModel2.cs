@@ -79,7 +79,7 @@ namespace vLauncher.ViewModels
             _appModel.UpdateProgressed += OnUpdateProgress;
             _appModel.UpdateErrorOccured += OnUpdateErrorOccured;
             _appModel.StateChanged += OnStateChanged;
-            _onlineModeManager.OnOnlineModeChangd += OnOnlineStateChanged;
+            _onlineModeManager.OnOnlineModeChanged += OnOnlineStateChanged;
 
             AppName = _appModel.FriendlyName;
             InfoText = _appModel.Subtitle;
@@ -368,12 +368,12 @@ namespace vLauncher.ViewModels
             isDeleting = false;
         }
 
-        private bool CanInsatllApplication()
+        private bool CanInstallApplication()
         {
             return _appModel.State == AppState.NotInstalled && !IsBusy;
         }
 
-        [RelayCommand(CanExecute = nameof(CanInsatllApplication))]
+        [RelayCommand(CanExecute = nameof(CanInstallApplication))]
         private async Task InstallApplication()
         {
             // Set before the folder dialog opens so the card counts as busy while the user is
@@ -466,13 +466,13 @@ namespace vLauncher.ViewModels
             ContextButton = new CloudContextButton(this);
             // The button's command is bound by name, so it relies on this view model being the
             // button's data context.
-            ContextButton.SetBinding(CloudContextButton.CommandPorperty, nameof(SwitchContextCommand));
+            ContextButton.SetBinding(CloudContextButton.CommandProperty, nameof(SwitchContextCommand));
         }
 
         private void SetupOutDated()
         {
             ContextButton = new DefaultContextButton(this, true);
-            ContextButton.SetBinding(DefaultContextButton.CommandPorperty, nameof(SwitchContextCommand));
+            ContextButton.SetBinding(DefaultContextButton.CommandProperty, nameof(SwitchContextCommand));
 
             // For the outdated and up-to-date states the button is replaced before the card is
             // rebuilt. The card binds to ContextButton, so it shows the new button.
@@ -482,7 +482,7 @@ namespace vLauncher.ViewModels
         private void SetupUpToDate()
         {
             ContextButton = new DefaultContextButton(this, false);
-            ContextButton.SetBinding(DefaultContextButton.CommandPorperty, nameof(SwitchContextCommand));
+            ContextButton.SetBinding(DefaultContextButton.CommandProperty, nameof(SwitchContextCommand));
 
             SetupAppCardView();
         }
@@ -509,13 +509,13 @@ namespace vLauncher.ViewModels
             }
 
             CardView = new AppDownloadOptionsView(this);
-            CardView.SetBinding(AppDownloadOptionsView.DownloadCommandPorperty, nameof(InstallApplicationCommand));
+            CardView.SetBinding(AppDownloadOptionsView.DownloadCommandProperty, nameof(InstallApplicationCommand));
             CardView.SetBinding(AppDownloadOptionsView.ContextButtonProperty, nameof(ContextButton));
 
             // The button is replaced after the options view is created. The view's ContextButton
             // binding then picks up the close button, which toggles back to the card.
             ContextButton = new CloseContextButton(this);
-            ContextButton.SetBinding(CloseContextButton.CommandPorperty, nameof(SwitchContextCommand));
+            ContextButton.SetBinding(CloseContextButton.CommandProperty, nameof(SwitchContextCommand));
         }
 
         private void SetupDefaultOptions()
@@ -528,14 +528,14 @@ namespace vLauncher.ViewModels
             CardView = new AppDefaultOptionsView(this);
             CardView.SetBinding(AppDefaultOptionsView.AppStateProperty, nameof(AppState));
             CardView.SetBinding(AppDefaultOptionsView.SizeOnDiskProperty, nameof(SizeOnDisk));
-            CardView.SetBinding(AppDefaultOptionsView.RevisionNumberPorperty, nameof(VersionNumber));
-            CardView.SetBinding(AppDefaultOptionsView.DeleteCommandPorperty, nameof(DeleteApplicationCommand));
+            CardView.SetBinding(AppDefaultOptionsView.RevisionNumberProperty, nameof(VersionNumber));
+            CardView.SetBinding(AppDefaultOptionsView.DeleteCommandProperty, nameof(DeleteApplicationCommand));
             CardView.SetBinding(AppDefaultOptionsView.ContextButtonProperty, nameof(ContextButton));
             CardView.SetBinding(AppDefaultOptionsView.LocalScreenshotCommandProperty, nameof(OpenLocalScreenshotFolderCommand));
             CardView.SetBinding(AppDefaultOptionsView.CloudScreenshotCommandProperty, nameof(OpenCloudScreenshotLinkCommand));
 
             ContextButton = new CloseContextButton(this);
-            ContextButton.SetBinding(CloseContextButton.CommandPorperty, nameof(SwitchContextCommand));
+            ContextButton.SetBinding(CloseContextButton.CommandProperty, nameof(SwitchContextCommand));
         }
     }
 }

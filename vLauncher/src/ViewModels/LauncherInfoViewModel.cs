@@ -18,7 +18,7 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
     /// Starts hidden, so the first ToggleVisibility opens the panel.
     /// </summary>
     private Visibility visibility = Visibility.Hidden;
-    private Visibility notificationVisiblity;
+    private Visibility notificationVisibility;
     private ICommand clickedOutsideCommand;
     private ICommand updateCommand;
     private ICommand aboutCommand;
@@ -42,15 +42,15 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
             }
         }
     }
-    public Visibility NotificationVisiblity
+    public Visibility NotificationVisibility
     {
-        get => notificationVisiblity;
+        get => notificationVisibility;
         private set
         {
-            if (notificationVisiblity != value)
+            if (notificationVisibility != value)
             {
-                notificationVisiblity = value;
-                RaisePropertyChanged(nameof(NotificationVisiblity));
+                notificationVisibility = value;
+                RaisePropertyChanged(nameof(NotificationVisibility));
             }
         }
     }
@@ -99,9 +99,9 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
         // The notice is decided once here and does not follow later changes to
         // Updater.UpdateExists.
         if (Updater.UpdateExists)
-            NotificationVisiblity = Visibility.Visible;
+            NotificationVisibility = Visibility.Visible;
         else
-            NotificationVisiblity = Visibility.Hidden;
+            NotificationVisibility = Visibility.Hidden;
 
         // Clicking outside only closes the panel and never reopens it.
         ClickedOutsideCommand = new Command(() => Visibility = Visibility.Hidden);

@@ -23,7 +23,7 @@ public partial class AppDefaultOptionsView : UserControl
                OnSizeOnDiskChanged
                )
         );
-    public static readonly DependencyProperty RevisionNumberPorperty =
+    public static readonly DependencyProperty RevisionNumberProperty =
         DependencyProperty.Register(
             "RevisionNumber",
             typeof(int?),
@@ -34,7 +34,7 @@ public partial class AppDefaultOptionsView : UserControl
             )
         );
 
-    public static readonly DependencyProperty DeleteCommandPorperty =
+    public static readonly DependencyProperty DeleteCommandProperty =
         DependencyProperty.Register(
             "DeleteCommand",
             typeof(ICommand),
@@ -62,7 +62,7 @@ public partial class AppDefaultOptionsView : UserControl
                OnCloudScreenshotCommandChanged
              )
         );
-    public static readonly DependencyProperty ShowPatchNotesCommandPorperty =
+    public static readonly DependencyProperty ShowPatchNotesCommandProperty =
         DependencyProperty.Register(
             "ShowPatchNotesCommand",
             typeof(ICommand),
@@ -134,11 +134,11 @@ public partial class AppDefaultOptionsView : UserControl
     {
         get
         {
-            return (int?)GetValue(RevisionNumberPorperty);
+            return (int?)GetValue(RevisionNumberProperty);
         }
         set
         {
-            SetValue(RevisionNumberPorperty, value);
+            SetValue(RevisionNumberProperty, value);
         }
     }
 
@@ -169,11 +169,11 @@ public partial class AppDefaultOptionsView : UserControl
     {
         get
         {
-            return (ICommand)GetValue(DeleteCommandPorperty);
+            return (ICommand)GetValue(DeleteCommandProperty);
         }
         set
         {
-            SetValue(DeleteCommandPorperty, value);
+            SetValue(DeleteCommandProperty, value);
         }
     }
     private static void OnDeleteCommandChanged(
@@ -181,8 +181,8 @@ public partial class AppDefaultOptionsView : UserControl
     {
         var control = d as AppDefaultOptionsView;
 
-        var delteCommand = e.NewValue as ICommand;
-        control.RemoveButton.SetValue(ButtonBase.CommandProperty, delteCommand);
+        var deleteCommand = e.NewValue as ICommand;
+        control.RemoveButton.SetValue(ButtonBase.CommandProperty, deleteCommand);
     }
     public ICommand LocalScreenshotCommand
     {
@@ -248,11 +248,11 @@ public partial class AppDefaultOptionsView : UserControl
     {
         get
         {
-            return (ICommand)GetValue(ShowPatchNotesCommandPorperty);
+            return (ICommand)GetValue(ShowPatchNotesCommandProperty);
         }
         set
         {
-            SetValue(ShowPatchNotesCommandPorperty, value);
+            SetValue(ShowPatchNotesCommandProperty, value);
         }
     }
 
@@ -280,9 +280,9 @@ public partial class AppDefaultOptionsView : UserControl
         var control = d as AppDefaultOptionsView;
         // Each state sets template, foreground, label and command together, so a state change
         // fully restyles the revision button. Unknown states leave it untouched.
-        if(e.NewValue is AppState dickusderdeppus)
+        if(e.NewValue is AppState appState)
         {
-            switch (dickusderdeppus)
+            switch (appState)
             {
                 case vLauncher.Models.AppState.Outdated:
                     control.RevisionNumberButton.Template = control.FindResource("vSquareButton") as ControlTemplate;

@@ -18,7 +18,7 @@ public partial class AppDownloadOptionsView : UserControl
                 OnContextButtonChanged
                 )
         );
-    public static readonly DependencyProperty DownloadCommandPorperty =
+    public static readonly DependencyProperty DownloadCommandProperty =
         DependencyProperty.Register(
             "DownloadCommand",
             typeof(ICommand),
@@ -61,11 +61,11 @@ public partial class AppDownloadOptionsView : UserControl
     {
         get
         {
-            return (ICommand)GetValue(DownloadCommandPorperty);
+            return (ICommand)GetValue(DownloadCommandProperty);
         }
         set
         {
-            SetValue(DownloadCommandPorperty, value);
+            SetValue(DownloadCommandProperty, value);
         }
     }
 

@@ -9,11 +9,7 @@ namespace vLauncher.Views;
 /// </summary>
 public partial class CloseContextButton : UserControl
 {
-    /// <summary>
-    /// The field name is misspelled, but WPF binds by the registered name "Command", so XAML
-    /// bindings still work; renaming the field breaks only C# references.
-    /// </summary>
-    public static readonly DependencyProperty CommandPorperty = DependencyProperty.Register("Command", typeof(ICommand),
+    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand),
         typeof(CloseContextButton), new PropertyMetadata(null, CommandChanged));
 
     public CloseContextButton()
@@ -32,8 +28,8 @@ public partial class CloseContextButton : UserControl
 
     public ICommand Command
     {
-        get => (ICommand)GetValue(CommandPorperty);
-        set => SetValue(CommandPorperty, value);
+        get => (ICommand)GetValue(CommandProperty);
+        set => SetValue(CommandProperty, value);
     }
 
     private static void CommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -9,11 +9,7 @@ namespace vLauncher.Views;
 /// </summary>
 public partial class CloudContextButton : UserControl
 {
-    /// <summary>
-    /// Registered under "Command", which is the name bindings use; the misspelled field name does
-    /// not affect XAML.
-    /// </summary>
-    public static readonly DependencyProperty CommandPorperty = DependencyProperty.Register("Command",
+    public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command",
         typeof(ICommand), typeof(CloudContextButton), new PropertyMetadata(null, CommandChanged));
 
     public CloudContextButton()
@@ -29,8 +25,8 @@ public partial class CloudContextButton : UserControl
 
     public ICommand Command
     {
-        get => (ICommand)GetValue(CommandPorperty);
-        set => SetValue(CommandPorperty, value);
+        get => (ICommand)GetValue(CommandProperty);
+        set => SetValue(CommandProperty, value);
     }
 
     private static void CommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

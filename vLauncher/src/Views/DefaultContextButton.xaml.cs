@@ -9,7 +9,7 @@ namespace vLauncher.Views
     /// </summary>
     public partial class DefaultContextButton : UserControl
     {
-        public static readonly DependencyProperty CommandPorperty = DependencyProperty.Register("Command", typeof(ICommand),
+        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register("Command", typeof(ICommand),
             typeof(DefaultContextButton), new PropertyMetadata(null, CommandChanged));
 
         /// <summary>
@@ -38,8 +38,8 @@ namespace vLauncher.Views
 
         public ICommand Command
         {
-            get => (ICommand)GetValue(CommandPorperty);
-            set => SetValue(CommandPorperty, value);
+            get => (ICommand)GetValue(CommandProperty);
+            set => SetValue(CommandProperty, value);
         }
 
         private static void CommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

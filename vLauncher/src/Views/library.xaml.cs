@@ -37,17 +37,17 @@ namespace vLauncher.Views
 		private static void OnBackgroundPathPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var view = d as Library;
-			var val = e.NewValue as string;
+			var backgroundPath = e.NewValue as string;
 
 			// Null or empty clears the background instead of building a URI.
-			if (string.IsNullOrEmpty(val))
+			if (string.IsNullOrEmpty(backgroundPath))
 			{
 				view.LowerLayoutGrid.Background = null;
 				return;
 			}
 
 			// The path must be an absolute URI, or the Uri constructor throws.
-			var bitmap = new BitmapImage(new Uri(val, UriKind.Absolute));
+			var bitmap = new BitmapImage(new Uri(backgroundPath, UriKind.Absolute));
 			view.LowerLayoutGrid.Background = new ImageBrush(bitmap);
 		}
 

@@ -1,3 +1,3 @@
 namespace vLauncher.Services.Interfaces;
 
-public record ConnectionResult(bool ConntectedToInternet, bool LBReachable, bool STSReachable);
+public record ConnectionResult(bool ConnectedToInternet, bool LBReachable, bool STSReachable);

@@ -6,7 +6,7 @@ namespace vLauncher.Services.Interfaces;
 
 public interface ILauncherBackendApi
 {
-    Task<Result<List<ApplicationDTO>, Error<BackendErrorKind>>> GetAllApplicaitonsForGroup(string groupId);
+    Task<Result<List<ApplicationDTO>, Error<BackendErrorKind>>> GetAllApplicationsForGroup(string groupId);
 
     Task<Result<List<GroupConfigDTO>, Error<BackendErrorKind>>> GetAllGroupsForUser();
 

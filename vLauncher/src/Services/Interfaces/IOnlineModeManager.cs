@@ -4,7 +4,7 @@ public interface IOnlineModeManager
 {
     OnlineMode OnlineMode { get; }
 
-    event EventHandler OnOnlineModeChangd;
+    event EventHandler OnOnlineModeChanged;
 
     void SwitchOnlineMode(OnlineMode onlineMode);
 }

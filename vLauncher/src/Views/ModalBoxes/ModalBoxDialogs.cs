@@ -17,7 +17,7 @@ public static class ModalBoxDialogs
 		// thread block until it closes and then read the captured result.
 		Application.Current.Dispatcher.Invoke(() =>
 		{
-			result = ShowMessageModalBoxInovkation(
+			result = ShowMessageModalBoxInvocation(
 				messageBoxText,
 				caption,
 				buttons,
@@ -28,7 +28,7 @@ public static class ModalBoxDialogs
 		return result;
 	}
 
-	private static ModalBoxResult ShowMessageModalBoxInovkation(string messageBoxText, string caption,
+	private static ModalBoxResult ShowMessageModalBoxInvocation(string messageBoxText, string caption,
 		ModalBoxButtons buttons, ModalBoxType type, string cancelButtonText = "", string confirmButtonText = "")
 	{
 		ModalBox modalBoxHost = new ModalBox();
@@ -76,17 +76,17 @@ public static class ModalBoxDialogs
 
 	public static void ShowSettingsModalBox(ISettings settings)
 	{
-		Application.Current.Dispatcher.Invoke(() => { ShowSettingsModalBoxInvokation(settings); });
+		Application.Current.Dispatcher.Invoke(() => { ShowSettingsModalBoxInvocation(settings); });
 	}
 
 	/// <summary>
 	/// Fields are filled from the current settings before the dialog is shown, so it opens with the
 	/// stored values.
 	/// </summary>
-	private static void ShowSettingsModalBoxInvokation(ISettings settings)
+	private static void ShowSettingsModalBoxInvocation(ISettings settings)
 	{
 		SettingsModalBox settingsModalBox = new SettingsModalBox();
-		settingsModalBox.UserProxy.IsChecked = settings.UseProxy;
+		settingsModalBox.UseProxy.IsChecked = settings.UseProxy;
 		settingsModalBox.ProxyPort.Text = settings.ProxyPort;
 		settingsModalBox.ProxyAdress.Text = settings.ProxyUrl;
 		settingsModalBox.ProxyUserName.Text = settings.ProxyUsername;
@@ -115,7 +115,7 @@ public static class ModalBoxDialogs
 			settings.ProxyPassword = settingsModalBox.ProxyPassword.Text;
 			// Set last: turning the proxy on applies the fields above.
 			// An indeterminate (null) checkbox state is treated as not using a proxy.
-			settings.UseProxy = settingsModalBox.UserProxy.IsChecked.GetValueOrDefault();
+			settings.UseProxy = settingsModalBox.UseProxy.IsChecked.GetValueOrDefault();
 			settings.SaveToFile();
 			modalBoxHost.Close();
 		});
