@@ -180,12 +180,8 @@ public class AppModel
 
         if (state is AppState.Outdated or AppState.UptoDate)
         {
-            var directoryInfo = new DirectoryInfo(LocalPath);
-            var dirSize = directoryInfo.DirSize();
             // Bytes to GiB, e.g. 2147483648 bytes gives 2.0.
-            var asGiB = dirSize / Math.Pow(1024, 3);
-            var sizeOnDisk = (float)asGiB;
-            SizeOnDisk = sizeOnDisk;
+            SizeOnDisk = (float)(new DirectoryInfo(LocalPath).DirSize() / Math.Pow(1024, 3));
         }
         else
         {

@@ -285,13 +285,13 @@ namespace vLauncher.Models
                 _applicationProcess.EnableRaisingEvents = true;
                 // When the process exits, it is disposed, the reference is cleared and any pending
                 // foreground search is cancelled before listeners are told.
-                _applicationProcess.Exited += new EventHandler((sender, args) =>
+                _applicationProcess.Exited += (sender, args) =>
                 {
                     (sender as Process)?.Dispose();
                     _applicationProcess = null;
                     CancelPullIntoForeGround();
                     ApplicationExit?.Invoke(this, args);
-                });
+                };
                 _applicationProcess.Start();
             }
             catch (Exception)

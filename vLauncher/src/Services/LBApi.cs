@@ -35,8 +35,7 @@ internal class LBApi : ApiBase, ILBApi
         {
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadFromJsonAsync<UserConfigDTO>();
-            return result;
+            return await response.Content.ReadFromJsonAsync<UserConfigDTO>();
         }
         catch(Exception exc)
         {
@@ -56,8 +55,7 @@ internal class LBApi : ApiBase, ILBApi
             response.EnsureSuccessStatusCode();
 
             // The share is returned as the raw response body, unparsed.
-            var result = await response.Content.ReadAsStringAsync();
-            return result;
+            return await response.Content.ReadAsStringAsync();
         }
         catch(Exception exc)
         {

@@ -129,8 +129,7 @@ public class LauncherSvnClient : ILauncherSvnClient
         {
             client.GetLog(path, out var log);
 
-            var messages = log[0].LogMessage;
-            return messages;
+            return log[0].LogMessage;
         }
         catch(Exception ex)
         {

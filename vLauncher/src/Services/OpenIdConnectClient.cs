@@ -121,31 +121,29 @@ internal class OpenIdConnectClient : IOpenIdConnectClient
         // Captured before waiting so the exchange uses the verifier in effect when the wait began.
         string? verifier = codeVerifier;
         string loginResponse;
+        try
         {
-            try
+            // Inside the try, so a listener that cannot start ends as an error result.
+            loginResponse = await ListenForAuthorizationCode();
+            DiscoveryDocumentResponse d = await DiscoveryDocument();
+            if (d.IsError) return new Error<OpenIdErrorKind>(d.ErrorType.ToOpenIdErrorKind(), new Exception(d.Error));
+            TokenResponse tokenResponse = await client.RequestAuthorizationCodeTokenAsync(new AuthorizationCodeTokenRequest
             {
-                // Inside the try, so a listener that cannot start ends as an error result.
-                loginResponse = await ListenForAuthorizationCode();
-                DiscoveryDocumentResponse d = await DiscoveryDocument();
-                if (d.IsError) return new Error<OpenIdErrorKind>(d.ErrorType.ToOpenIdErrorKind(), new Exception(d.Error));
-                TokenResponse tokenResponse = await client.RequestAuthorizationCodeTokenAsync(new AuthorizationCodeTokenRequest
-                {
-                    Address = d.TokenEndpoint,
-                    ClientId = CLIENT_ID,
-                    ClientSecret = CLIENT_SECRET,
-                    RedirectUri = REDIRECT_URI,
-                    Code = loginResponse,
-                    CodeVerifier = verifier
-                });
-                if (tokenResponse.IsError)
-                    return new Error<OpenIdErrorKind>(tokenResponse.ErrorType.ToOpenIdErrorKind(),
-                        new Exception(tokenResponse.Error));
-                return _mapper.Map<OpenIdToken>(tokenResponse);
-            }
-            catch (Exception e)
-            {
-                return new Error<OpenIdErrorKind>(OpenIdErrorKind.Unknown, e);
-            }
+                Address = d.TokenEndpoint,
+                ClientId = CLIENT_ID,
+                ClientSecret = CLIENT_SECRET,
+                RedirectUri = REDIRECT_URI,
+                Code = loginResponse,
+                CodeVerifier = verifier
+            });
+            if (tokenResponse.IsError)
+                return new Error<OpenIdErrorKind>(tokenResponse.ErrorType.ToOpenIdErrorKind(),
+                    new Exception(tokenResponse.Error));
+            return _mapper.Map<OpenIdToken>(tokenResponse);
+        }
+        catch (Exception e)
+        {
+            return new Error<OpenIdErrorKind>(OpenIdErrorKind.Unknown, e);
         }
     }
 

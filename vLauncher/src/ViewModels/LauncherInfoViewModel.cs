@@ -61,7 +61,7 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
         get => clickedOutsideCommand;
         private set
         {
-            if (clickedOutsideCommand! != value)
+            if (clickedOutsideCommand != value)
             {
                 clickedOutsideCommand = value;
                 RaisePropertyChanged(nameof(ClickedOutsideCommand));
@@ -74,7 +74,7 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
         get => updateCommand;
         private set
         {
-            if (updateCommand! != value)
+            if (updateCommand != value)
             {
                 updateCommand = value;
                 RaisePropertyChanged(nameof(UpdateCommand));
@@ -86,7 +86,7 @@ public class LauncherInfoViewModel : INotifyPropertyChanged
         get => aboutCommand;
         private set
         {
-            if (aboutCommand! != value)
+            if (aboutCommand != value)
             {
                 aboutCommand = value;
                 RaisePropertyChanged(nameof(AboutCommand));

@@ -12,11 +12,11 @@ namespace vLauncher.ViewModels
     /// </summary>
     public class LibraryViewModel : ViewModelBase
     {
-    	private readonly vLauncher.Services.Interfaces.IUserProfile _userProfile;
-    	private readonly vLauncher.Services.Interfaces.ICloudResourceManager _resourceManager;
+    	private readonly IUserProfile _userProfile;
+    	private readonly ICloudResourceManager _resourceManager;
     	
     	private AppGridViewModel appGrid;
-    	private readonly vLauncher.Services.Interfaces.IConnectionTester _connectionTester;
+    	private readonly IConnectionTester _connectionTester;
     	
     	private LogoElementViewModel logoViewModel;
     	private LauncherInfoViewModel launcherInfo;
@@ -134,7 +134,7 @@ namespace vLauncher.ViewModels
     		}
     	}
     	public event EventHandler LibraryViewModelReady;
-        public LibraryViewModel(vLauncher.Services.Interfaces.ILoginManagerv2 loginManager, vLauncher.Services.Interfaces.IUserProfile userProfile, ISettings proxySettings, ILBApi lbApi, IConnectionTester connectionTester, IAppPathRepository appPathRepository, ICloudResourceManager resourceManager, IOnlineModeManager onlineModeManager, AppGridViewModel appGridViewModel)
+        public LibraryViewModel(ILoginManagerv2 loginManager, IUserProfile userProfile, ISettings proxySettings, ILBApi lbApi, IConnectionTester connectionTester, IAppPathRepository appPathRepository, ICloudResourceManager resourceManager, IOnlineModeManager onlineModeManager, AppGridViewModel appGridViewModel)
         {
 			AppGrid = appGridViewModel;
 			// The grid's ready event is passed on as LibraryViewModelReady with the same args.

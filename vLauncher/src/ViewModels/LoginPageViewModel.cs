@@ -85,7 +85,7 @@ public partial class LoginPageViewModel : ObservableObject
     	{
     		// Shows an empty detail when the error carries no exception. The return stops the flow
     		// after Shutdown is requested.
-    		ModalBoxDialogs.ShowMessageModalBox("Es ist ein Fehler beim Loginversuch aufgetreten. " + result.Error.Exception.Match(e => e.Message, () => string.Empty), "Loginfehler", Helpers.ModalBoxButtons.Yes, Helpers.ModalBoxType.Warning, "Ok", "");
+    		ModalBoxDialogs.ShowMessageModalBox("Es ist ein Fehler beim Loginversuch aufgetreten. " + result.Error.Exception.Match(e => e.Message, () => string.Empty), "Loginfehler", ModalBoxButtons.Yes, ModalBoxType.Warning, "Ok", "");
     		App.Current.Shutdown();
     		return;
     	}
@@ -97,7 +97,7 @@ public partial class LoginPageViewModel : ObservableObject
     	var retrieveTokensResult = await authenticationInfo.RetrieveTokens();
     	if (!retrieveTokensResult.IsSuccess)
     	{
-    		ModalBoxDialogs.ShowMessageModalBox("Es ist ein Fehler beim Loginversuch aufgetreten. " + retrieveTokensResult.Error.Exception.Match(e => e.Message, () => string.Empty), "Loginfehler", Helpers.ModalBoxButtons.Yes, Helpers.ModalBoxType.Warning, "Ok", "");
+    		ModalBoxDialogs.ShowMessageModalBox("Es ist ein Fehler beim Loginversuch aufgetreten. " + retrieveTokensResult.Error.Exception.Match(e => e.Message, () => string.Empty), "Loginfehler", ModalBoxButtons.Yes, ModalBoxType.Warning, "Ok", "");
     		App.Current.Shutdown();
     		return;
     	}
@@ -131,7 +131,7 @@ public partial class LoginPageViewModel : ObservableObject
 
     private async Task HandleUnexpectedError(Exception ex)
     {
-        ModalBoxDialogs.ShowMessageModalBox("Es ist ein unerwarteter Fehler bim Loginversuch aufgetreten. " + ex.Message, "Loginfehler", Helpers.ModalBoxButtons.Yes, Helpers.ModalBoxType.Warning, "Ok", "");
+        ModalBoxDialogs.ShowMessageModalBox("Es ist ein unerwarteter Fehler bim Loginversuch aufgetreten. " + ex.Message, "Loginfehler", ModalBoxButtons.Yes, ModalBoxType.Warning, "Ok", "");
         App.Current.Shutdown();
     }
 
@@ -160,7 +160,7 @@ public partial class LoginPageViewModel : ObservableObject
     {
         // Null stays null. Otherwise returns the stored image with that Id, or the mapped one if
         // none exists.
-        return image == null ? null : await _unitOfWork.ImageManager.FindByIdAsync(image?.Id) ?? image;
+        return image == null ? null : await _unitOfWork.ImageManager.FindByIdAsync(image.Id) ?? image;
     }
 
    

@@ -69,11 +69,7 @@ namespace vLauncher.Views
 			Loaded += (sender, args) => _shown = this;
 			Unloaded += (sender, args) => { if (_shown == this) _shown = null; };
 
-			Loaded += (sender, args) =>
-			{
-				var lineArgs = new RoutedEventArgs(LibraryLoadedEvent);
-				RaiseEvent(lineArgs);
-			};
+			Loaded += (sender, args) => RaiseEvent(new RoutedEventArgs(LibraryLoadedEvent));
 		}
 
 		public Library(LibraryViewModel viewModel) : this()

@@ -57,8 +57,8 @@ namespace vLauncher.Views
         view.PathStart.StartPoint = newPos;
       // Set the large-arc flag when the drawn sweep passes half a turn (π).
       view.ArcEnd.IsLargeArc =
-        (view.moveEndPoint && value > 2 * Math.PI / 2)
-        || (!view.moveEndPoint && value < 2 * Math.PI / 2);
+        (view.moveEndPoint && value > Math.PI)
+        || (!view.moveEndPoint && value < Math.PI);
       view.lastValue = value;
     }
 
