@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using Serilog;
 using vLauncher.Models;
+using vLauncher.Resources;
 
 namespace vLauncher.Views;
 /// <summary>
@@ -287,7 +288,7 @@ public partial class AppDefaultOptionsView : UserControl
                 case vLauncher.Models.AppState.Outdated:
                     control.RevisionNumberButton.Template = control.FindResource("vSquareButton") as ControlTemplate;
                     control.RevisionNumberButton.ClearValue(CursorProperty);
-                    control.RevisionNumberButton.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+                    control.RevisionNumberButton.Foreground = Brushes.White;
                     control.RevisionNumberButton.Content = $"Update auf Revision {control.RevisionNumber}";
                     // The command is bound by path against the inherited DataContext, so that
                     // context must expose UpdateApplicationCommand.
@@ -298,7 +299,7 @@ public partial class AppDefaultOptionsView : UserControl
                     // clicking does nothing.
                     control.RevisionNumberButton.Template = control.FindResource("vSquareButtonInactive") as ControlTemplate;
                     control.RevisionNumberButton.Cursor = Cursors.Arrow;
-                    control.RevisionNumberButton.Foreground = new SolidColorBrush(Color.FromRgb(100, 110, 125));
+                    control.RevisionNumberButton.Foreground = TelnoriaColors.vLightGrey;
                     control.RevisionNumberButton.Content = $"Aktuelle Revision: {control.RevisionNumber}";
                     BindingOperations.ClearBinding(control.RevisionNumberButton, Button.CommandProperty);
                     break;
@@ -306,7 +307,7 @@ public partial class AppDefaultOptionsView : UserControl
                 case vLauncher.Models.AppState.Incomplete:
                     control.RevisionNumberButton.Template = control.FindResource("vSquareButton") as ControlTemplate;
                     control.RevisionNumberButton.ClearValue(CursorProperty);
-                    control.RevisionNumberButton.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+                    control.RevisionNumberButton.Foreground = Brushes.White;
                     control.RevisionNumberButton.Content = $"Download fortsetzen";
                     control.RevisionNumberButton.SetBinding(Button.CommandProperty, "UpdateApplicationCommand");
                     break;

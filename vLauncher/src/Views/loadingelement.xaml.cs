@@ -31,9 +31,8 @@ namespace vLauncher.Views
       var view = d as LoadingElement;
       var value = (double)e.NewValue;
       var radius = view.Width / 2;
-      // The 8 matches the XAML stroke thickness, so the moving point runs along the middle of the
-      // stroke.
-      var lineCenter = (view.Width - 8d) / 2;
+      // Less the stroke thickness, so the moving point runs along the middle of the stroke.
+      var lineCenter = (view.Width - view.CirclePath.StrokeThickness) / 2;
 
       // Angle 0 maps to the top, (radius, radius - lineCenter), and the point moves clockwise as
       // the angle grows.
